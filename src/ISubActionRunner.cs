@@ -1,0 +1,9 @@
+namespace MatchLogic;
+
+public interface ISubActionRunner
+{
+    /// <summary>
+    /// Each call performs a run and reports a SubActionRunResult.
+    /// </summary>
+    public SubActionRunResult Run();
+}
