@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace MatchLogic
 {
-    using static ZenviNix;
+    using ZenviNix;
     using static AbstractHelpers;
 
     /// <summary>

@@ -82,7 +82,7 @@ namespace MatchLogic
 		{
 			BlockCardActions blockerEffect = typedAppliedEffect.TypedStatusEffect;
 			AppliedStatusEffect definingEffect = typedAppliedEffect.AppliedStatusEffect;
-			if (blockerEffect.effectTag == BlockCardActions.EffectTag.NONE)
+			if (blockerEffect.effectTag == BlockCardActions.EffectTag.None)
 			{
 				return new ActionBlockEvaluationResult(false);
 			}

@@ -39,6 +39,17 @@ namespace MatchLogic
     {
     }
 
+    public ActionBoundaryModification(
+      MatchAction action,
+      MatchEntity actionOriginEntity,
+      string actionProcessID,
+      string subActionProcessID,
+      ActionBoundaryType actionBoundaryType,
+      ActionBoundaryDisplaySettings displaySettings)
+      : this(action?.actionGuid ?? string.Empty, actionOriginEntity?.entityID ?? string.Empty, actionOriginEntity?.currentPos ?? BoardPos.NONE, actionProcessID, subActionProcessID, actionBoundaryType, displaySettings)
+    {
+    }
+
     public ActionBoundaryModification(ActionBoundaryType actionBoundaryType)
       : this(actionBoundaryType, new ActionBoundaryDisplaySettings())
     {

@@ -146,7 +146,7 @@ namespace MatchLogic
 
             // Any other conditionalResult inverts the match, so the same resolvers can express
             // "does not" checks.
-            if(this.conditionalResult == ConditionalResult.WithinThreshold)
+            if(this.conditionalResult == ConditionalResult.TRUE)
             {
                 return new ConditionalVariableValue(matchActionResult);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Pelnetor.Match.ActionSimultaneousInterruption;
 
 namespace MatchLogic
 {
@@ -129,7 +128,7 @@ namespace MatchLogic
             // the queue come before this index. For example, 4 existing sub actions give a start
             // index of 4.
             subActionStartIndex = queuedAction.SubActionQueue.Count;
-            queuedAction.AppendAction(copiedAction);
+            queuedAction.AppendAction(copiedAction, new ActionDataStrings { selfMeetsEnergyReqs = mustMeetEnergyReqs });
             
             
             matchOperation.operationActionQueue.Add(queuedAction);
@@ -609,8 +608,8 @@ namespace MatchLogic
         {
             switch (goToSwitchSubAction.switchType)
             {
-                case GoToSwitchSubAction.GoToSwitchType.ByIndex:
-                case GoToSwitchSubAction.GoToSwitchType.ByValue:
+                case GoToSwitchSubAction.GoToSwitchType.LEGACY:
+                case GoToSwitchSubAction.GoToSwitchType.CaseValue:
                 {
                     int index = goToSwitchSubAction.switchValue?.GetValue(curOutcome.selfCard, curOutcome.stateInformation) ?? 0;
                     
@@ -651,7 +650,7 @@ namespace MatchLogic
                     }
                     else
                     {
-                        if (goToSwitchSubAction.switchType == GoToSwitchSubAction.GoToSwitchType.ByIndex)
+                        if (goToSwitchSubAction.switchType == GoToSwitchSubAction.GoToSwitchType.LEGACY)
                         {
                             // An index outside the list of targets falls through to the next sub
                             // action instead of jumping.
@@ -815,36 +814,36 @@ namespace MatchLogic
             switch(moveCards.moveToPos)
             {
                 case EntityPosition.Deck:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1Deck : BoardPos.BoardP2Deck;
+                    boardPos = isPlayer1 ? BoardPos.Player1Deck : BoardPos.Player2Deck;
                     break;
                 case EntityPosition.Hand:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1Hand : BoardPos.BoardP2Hand;
+                    boardPos = isPlayer1 ? BoardPos.Player1Hand : BoardPos.Player2Hand;
                     break;
                 case EntityPosition.Discard:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1Discard : BoardPos.BoardP2Discard;
+                    boardPos = isPlayer1 ? BoardPos.Player1Discard : BoardPos.Player2Discard;
                     break;
                 case EntityPosition.LostZone:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1LostZone : BoardPos.BoardP2LostZone;
+                    boardPos = isPlayer1 ? BoardPos.Player1LostZone : BoardPos.Player2LostZone;
                     break;
                 case EntityPosition.Prize:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1Prize : BoardPos.BoardP2Prize;
+                    boardPos = isPlayer1 ? BoardPos.Player1Prize : BoardPos.Player2Prize;
                     break;
                 case EntityPosition.Active:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1Active : BoardPos.BoardP2Active;
+                    boardPos = isPlayer1 ? BoardPos.Player1Active : BoardPos.Player2Active;
                     break;
                 case EntityPosition.Bench:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1Bench : BoardPos.BoardP2Bench;
+                    boardPos = isPlayer1 ? BoardPos.Player1Bench : BoardPos.Player2Bench;
                     break;
                 case EntityPosition.VisiblePending:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1VisiblePending : BoardPos.BoardP2VisiblePending;
+                    boardPos = isPlayer1 ? BoardPos.Player1VisiblePending : BoardPos.Player2VisiblePending;
                     break;
                 case EntityPosition.HiddenPending:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1HiddenPending : BoardPos.BoardP2HiddenPending;
+                    boardPos = isPlayer1 ? BoardPos.Player1HiddenPending : BoardPos.Player2HiddenPending;
                     break;
                 // DeckBottom uses the deck position; the bottom placement is passed separately to
                 // MoveEntity.
                 case EntityPosition.DeckBottom:
-                    boardPos = isPlayer1 ? BoardPos.BoardP1Deck : BoardPos.BoardP2Deck;
+                    boardPos = isPlayer1 ? BoardPos.Player1Deck : BoardPos.Player2Deck;
                     break;
                 case EntityPosition.Stadium:
                     boardPos = BoardPos.BoardStadium;

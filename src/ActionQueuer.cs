@@ -826,11 +826,11 @@ namespace MatchLogic
 			}
 
 			var placeEventType = isActive
-											? MatchEventType.PlaceOntoActive
-											: MatchEventType.PlaceOntoBench;
+											? MatchEventType.PlacingDaldedorActive
+											: MatchEventType.PlacingDaldedorBench;
 			var ruleType = isActive
-									? RuleType.PlaceOntoActive
-									: RuleType.PlaceOntoBench;
+									? RuleType.PlaceActive
+									: RuleType.PlaceBench;
 
 			var placeDaldedorEvent = _matchOperation.CreateEvent(MatchEventType.PlacingDaldedor, fromEntity, _matchOperation.operationPlayer, null, toPos, "");
 			var placeSpecificEvent = _matchOperation.CreateEvent(placeEventType, fromEntity, _matchOperation.operationPlayer, null, toPos, "");

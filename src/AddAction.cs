@@ -69,7 +69,7 @@ namespace MatchLogic
             {
                 string actionProcessId = stateInformation.matchOperation.GetCurrentAction().actionProcessID;
                 string currentSubActionProcessId = stateInformation.matchOperation.GetCurrentAction().GetCurrentSubActionProcessID();
-                var createUITrigger = new CreateUITriggerModification(parentAction, selfEntity, stateInformation.actionOriginPos, actionProcessId, currentSubActionProcessId, modifyImmediately: true, cancelIfModBlocked: true, ClientTrigger.ActionEffect, 2, selfEntity.entityID);
+                var createUITrigger = new CreateUITriggerModification(parentAction, selfEntity, stateInformation.actionOriginPos, actionProcessId, currentSubActionProcessId, true, true, ClientTrigger.ActionEffect, 2, selfEntity.entityID);
                 stateInformation.matchOperation.AddModification(createUITrigger);
                 return false;
             }
@@ -122,7 +122,7 @@ namespace MatchLogic
                 {
                     // With addAsNewAction set and type None, nothing is queued yet the sub-action
                     // still reports success.
-                    case ActionType.None:
+                    case ActionType.NONE:
                         break;
                     case ActionType.Attack:
                         stateInformation.matchOperation.ActionQueuer.QueueAttack(true, action, selfEntity, selfEntity, stateInformation.matchOperation.operationActionQueue);

@@ -108,36 +108,36 @@ namespace MatchLogic
                     // Asleep, Badly Poisoned and Permanent Sleep replace one another, so any of
                     // the three on the target is removed before the new one is added.
                     if (statusEffectToApply.statusEffectType == StatusEffectKey.SpecialCondition &&
-                        (statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionType.ASLEEP ||
-                        statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionType.BADLY_POISONED ||
-                        statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionType.PERMANENT_SLEEP))
+                        (statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionEffect.EffectTag.Sleep ||
+                        statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionEffect.EffectTag.BadlyPoisoned ||
+                        statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionEffect.EffectTag.PermanentSleep))
                     {
                         RemoveStatusEffectModification removeSCModif = new(parentAction, selfEntity, actionProcessId, subActionProcessId);
-                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionType.ASLEEP))
-                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionType.ASLEEP, StatusEffectApplicationType.NONE, stateInformation);
-                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionType.BADLY_POISONED))
-                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionType.BADLY_POISONED, StatusEffectApplicationType.NONE, stateInformation);
-                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionType.PERMANENT_SLEEP))
-                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionType.PERMANENT_SLEEP, StatusEffectApplicationType.NONE, stateInformation);
+                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionEffect.EffectTag.Sleep))
+                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionEffect.EffectTag.Sleep, StatusEffectApplicationType.NONE, stateInformation);
+                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionEffect.EffectTag.BadlyPoisoned))
+                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionEffect.EffectTag.BadlyPoisoned, StatusEffectApplicationType.NONE, stateInformation);
+                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionEffect.EffectTag.PermanentSleep))
+                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionEffect.EffectTag.PermanentSleep, StatusEffectApplicationType.NONE, stateInformation);
 
                         stateInformation.matchOperation.AddModification(removeSCModif);
                     }
 
                     // Paralyzed and Poisoned each replace only an earlier copy of themselves, so
                     // the same condition never stacks on one target.
-                    if (statusEffectToApply.statusEffectType == StatusEffectKey.SpecialCondition && (int)statusEffectToApply.GetEffectEnumValue() == (int) SpecialConditionType.PARALYZED)
+                    if (statusEffectToApply.statusEffectType == StatusEffectKey.SpecialCondition && (int)statusEffectToApply.GetEffectEnumValue() == (int) SpecialConditionEffect.EffectTag.Paralyze)
                     {
                         RemoveStatusEffectModification removeSCModif = new(parentAction, selfEntity, actionProcessId, subActionProcessId);
-                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionType.PARALYZED))
-                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionType.PARALYZED, StatusEffectApplicationType.NONE, stateInformation);
+                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionEffect.EffectTag.Paralyze))
+                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionEffect.EffectTag.Paralyze, StatusEffectApplicationType.NONE, stateInformation);
                         stateInformation.matchOperation.AddModification(removeSCModif);
                     }
 
-                    if (statusEffectToApply.statusEffectType == StatusEffectKey.SpecialCondition && (int)statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionType.POISONED)
+                    if (statusEffectToApply.statusEffectType == StatusEffectKey.SpecialCondition && (int)statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionEffect.EffectTag.Poison)
                     {
                         RemoveStatusEffectModification removeSCModif = new(parentAction, selfEntity, actionProcessId, subActionProcessId);
-                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionType.POISONED))
-                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionType.POISONED, StatusEffectApplicationType.NONE, stateInformation);
+                        if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionEffect.EffectTag.Poison))
+                            removeSCModif.AddRemoveStatusEffect(targetEntity, StatusEffectKey.SpecialCondition, (int)SpecialConditionEffect.EffectTag.Poison, StatusEffectApplicationType.NONE, stateInformation);
                         stateInformation.matchOperation.AddModification(removeSCModif);
                     }
 
@@ -170,7 +170,7 @@ namespace MatchLogic
                 {
                     // Each blocked target gets its own client marker, so the blocked-action visual
                     // appears on every affected card.
-                    CreateUITriggerModification UITriggerMod = new(parentAction, selfEntity, stateInformation.actionOriginPos, actionProcessId, subActionProcessId, true, true, ClientTrigger.ActionEffect, (int)ActionVFX.MarkerSubActionBlocked, blockedEntityTarget);
+                    CreateUITriggerModification UITriggerMod = new(parentAction, selfEntity, stateInformation.actionOriginPos, actionProcessId, subActionProcessId, true, true, ClientTrigger.ActionEffect, (int)ActionVFX.Fizzle, blockedEntityTarget);
                     stateInformation.matchOperation.AddModification(UITriggerMod);
                 }
             }

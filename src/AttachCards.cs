@@ -145,9 +145,9 @@ namespace MatchLogic
 
 
             // The position comes from the first configured location, not from any found card, so
-            // it is known even when from matched nothing. BoardPos.None when no location is
+            // it is known even when from matched nothing. BoardPos.NONE when no location is
             // configured.
-            BoardPos actionEntityPos = from.entityLocations.Any() ? from.entityLocations[0].GetBoardPos(selfEntity, stateInformation) : BoardPos.None;
+            BoardPos actionEntityPos = from.entityLocations.Any() ? from.entityLocations[0].GetBoardPos(selfEntity, stateInformation) : BoardPos.NONE;
             bool entityIsInMyHand = MatchUtils.IsPlayersHand(actionEntityPos, selfEntity.isPlayer1);
             bool entityIsInOpponentHand = MatchUtils.IsOpponentsHand(actionEntityPos, selfEntity.isPlayer1);
             // With no cards to attach, a shuffle is still recorded when requested, because the
@@ -697,7 +697,7 @@ namespace MatchLogic
                         // modification records where the redirect came from.
                         BoardPos oldPos = effectEntity.currentPos;
                         AppliedStatusEffectAction influencingEffect = new AppliedStatusEffectAction(appliedStatusEffect, stateInformation);
-                        if (modifyMovement.requiredCoinFlipOutcome != CoinFlipOutcome.None)
+                        if (modifyMovement.requiredCoinFlipOutcome != CoinFlipOutcome.NONE)
                         {
                             int coinsToFlip = modifyMovement.coinsToFlip.GetValue(comparedEntity, stateInformation);
                             // The target category and status effect check are set only around the

@@ -142,7 +142,7 @@ namespace MatchLogic
             bool matchedCardFormat = blockedCardFormats == CardFormat.NONE
                 || (ownerOfAction is CardEntity card && blockedCardFormats == card.GetCardFormat(stateInformation.matchOperation.workingBoard));
             // NoActionsOfType acts as a wildcard that blocks every action type.
-            bool blocks = blockedCardActions == ActionType.NoActionsOfType || blockedCardActions == action.actionType;
+            bool blocks = blockedCardActions == ActionType.Any || blockedCardActions == action.actionType;
 
             // Both the format and the action type must match for the action to be blocked.
             return matchedCardFormat && blocks;

@@ -55,7 +55,7 @@ namespace MatchLogic
         /// </summary>
         public override string GetStrValue(MatchEntity origin, MatchEntity receiveTarget, StateInformation state)
         {
-            if (BlockedApplicationType != StatusEffectApplicationType.Null)
+            if (BlockedApplicationType != StatusEffectApplicationType.NONE)
             {
                 return BlockedApplicationType.ToString();
             }

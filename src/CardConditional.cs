@@ -1,11 +1,8 @@
-using MatchLogic.Classes.Utility;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Localization;
-using MatchLogic.Classes.LocParameters;
 
 namespace MatchLogic
 {
@@ -341,8 +338,8 @@ namespace MatchLogic
 			// entityPosition; for the current position both lookups read currentPos.
 			if (!thisTurn)
 			{
-				EntityLocation currentLocation = EntityLocation.GetLocationFromBoardPos(usePrevPos ? comparisonEntity.previousPos : comparisonEntity.currentPos);
-				EntityLocation previousTurnLocation = EntityLocation.GetLocationFromBoardPos(usePrevPos ? comparisonEntity.previousGamePos : comparisonEntity.currentPos);
+				EntityPosition currentLocation = EntityLocation.GetLocationFromBoardPos(usePrevPos ? comparisonEntity.previousPos : comparisonEntity.currentPos);
+				EntityPosition previousTurnLocation = EntityLocation.GetLocationFromBoardPos(usePrevPos ? comparisonEntity.previousGamePos : comparisonEntity.currentPos);
 
 				return currentLocation == entityPosition || previousTurnLocation == entityPosition;
 			}
@@ -750,7 +747,7 @@ namespace MatchLogic
 		{
 			// Only Hand is supported and exactly one entity is required; Any or a different count
 			// gives false.
-			if (entityPosition == EntityPosition.Any || comparisonEntities?.Count != 1)
+			if (entityPosition == EntityPosition.NONE || comparisonEntities?.Count != 1)
 				return false;
 
 			MatchEntity comparisonEntity = comparisonEntities[0];

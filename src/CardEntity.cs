@@ -580,7 +580,7 @@ namespace MatchLogic
 				// When there is no trigger event, or when the board itself triggered the move, the
 				// acting side is the current player. Otherwise the acting side is the player who
 				// owns the trigger.
-				bool triggeringPlayerIsPlayer1 = (stateInformation.triggerEvent == null || stateInformation.triggerEvent.triggerEntity is BoardEntity) ? currentPlayer == (int)PlayerNumber.ONE : stateInformation.triggerEvent.triggerPlayerIsP1;
+				bool triggeringPlayerIsPlayer1 = (stateInformation.triggerEvent == null || stateInformation.triggerEvent.triggerEntity is BoardEntity) ? currentPlayer == (int)PlayerNumber.Player1 : stateInformation.triggerEvent.triggerPlayerIsP1;
 				if (!swapAttachmentsDamageEffectsMetadataAndMovementHistory)
 				{
 					this.SetMetaData(MetaDataKey.CardPrevBoardPosTurn, previousGamePos.ToString(), triggeringPlayerIsPlayer1, stateInformation, PlayerDuration.UntilBeforeEndOfMyTurn);
@@ -2114,7 +2114,7 @@ namespace MatchLogic
 
 			// The damage shown is counters multiplied by HP per counter, not the raw counter
 			// count.
-			string logString = string.Format("Card Name:{0} ({1}) Damage:{2} entityID:{3}", cardName, cardSourceID, damageCounters * GamePlayDefinitions.HpPerDamageCounter, entityID.Substring(0, GetEntityIDEnd()));
+			string logString = string.Format("Card Name:{0} ({1}) Damage:{2} entityID:{3}", cardName, cardSourceID, MatchUtils.ConvertDCToDamage(damageCounters), entityID.Substring(0, GetEntityIDEnd()));
 			string attachments = "";
 			foreach (var attachedCard in attachedDaldedor)
 			{

@@ -71,12 +71,12 @@ namespace MatchLogic
                 if ((playerSelection.ForPlayer1() && mb.IsPlayer1(playerId)) ||
                     (playerSelection.ForPlayer2() && mb.IsPlayer2(playerId)))
                 {
-                    playerSelectionInfo = new PlayerSelectionInfo(playerSelection, matchOperation, forCatchup: false);
+                    playerSelectionInfo = new PlayerSelectionInfo(playerSelection, matchOperation);
                 }
                 else
                 {
                     opponentSelectionInfo =
-                        new OpponentSelectionInfo(playerSelection, matchOperation, forCatchup: false);
+                        new OpponentSelectionInfo(playerSelection, matchOperation);
                 }
             }
 

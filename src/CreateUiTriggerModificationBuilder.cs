@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Action2.Game.ActionHandlers.Modifications;
 
 namespace MatchLogic
 {

@@ -40,6 +40,7 @@ namespace MatchLogic
 		/// </summary>
 		[JsonIgnoreAttribute]
 		internal const int ALL = -1;
+		internal const int ZERO = 0;
 
 		[JsonProperty]
 		public int minSourceSelectionCount { get; private set; }

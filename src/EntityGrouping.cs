@@ -359,7 +359,7 @@ namespace MatchLogic
                                 return new EntityGroupingCalculationResult(
                                     selection.GetUniqueSelection(stateInformation.matchOperation.workingBoard.AllEntityList())
                                     , false
-                                    , choicesFilters: group.choiceFilters);                                
+                                    , entityFilters: group.choiceFilters);                                
                             }
                         }
                         return new EntityGroupingCalculationResult(
@@ -392,7 +392,7 @@ namespace MatchLogic
                             ((EntitySelection)curSelection.variableSelection)
                             .GetUniqueSelection(stateInformation.matchOperation.workingBoard.AllEntityList())
                             , false
-                            , orderedPlacement: entitySelectionSettings.orderedPlacement);
+                            , entitiesAreInOrder: entitySelectionSettings.orderedPlacement);
                 }
             }
             // Steps run in a fixed order: collect, exclude, filter, trim to size, sort, then
@@ -524,7 +524,7 @@ namespace MatchLogic
                        return new EntityGroupingCalculationResult(
                             entitySelection.GetUniqueSelection(stateInformation.matchOperation.workingBoard.AllEntityList())
                             , true
-                            , orderedPlacement: entitySelectionSettings.orderedPlacement);
+                            , entitiesAreInOrder: entitySelectionSettings.orderedPlacement);
                     }
                     else
                     {
@@ -978,7 +978,7 @@ namespace MatchLogic
             return new List<MatchEntity>();
         }
 
-        public List<Tuple<string, string>> GetFilterLocParams(string filteredObjectName, int selectionIndex)
+        public List<Tuple<string, string>> GetFilterLocParams(string filteredObjectName, int selectionIndex = 0)
         {
             LocParameterCollection paramCollection = new LocParameterCollection();
             LocParameterNameProvider filterNameProvider = new LocParameterNameProvider(filteredObjectName);

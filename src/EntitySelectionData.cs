@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DCGEngine;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using System.Linq;

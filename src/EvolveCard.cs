@@ -94,7 +94,7 @@ namespace MatchLogic
                 {
                     if (evolutionEntity is CardEntity evolutionCardEntity)
                     {
-                        BoardPos moveToPosition = evolutionCardEntity.isPlayer1 ? BoardPos.BoardP1Pending : BoardPos.BoardP2Pending;
+                        BoardPos moveToPosition = evolutionCardEntity.isPlayer1 ? BoardPos.Player1VisiblePending : BoardPos.Player2VisiblePending;
                         var movedCards = stateInformation.matchOperation.workingBoard.MoveEntity(
                             evolutionCardEntity, moveToPosition, stateInformation,
                             actionResolutionInfluencingFactorBases, false);
@@ -185,7 +185,7 @@ namespace MatchLogic
                 //show vfx
                 CreateUITriggerModification createUITriggerModification = new CreateUITriggerModification(
                     parentAction, selfEntity, stateInformation.actionOriginPos, currentActionProcessId, currentSubActionProcessId,
-                    true, true, ClientTrigger.ActionEffect, (int)ClientActionEffectTrigger.EffectSpecial, targets[0].entityID);
+                    true, true, ClientTrigger.ActionEffect, (int)ActionVFX.EffectSpecial, targets[0].entityID);
                 stateInformation.matchOperation.AddModification(createUITriggerModification);
                 return false;
             }
@@ -216,7 +216,7 @@ namespace MatchLogic
                         if (modifyMovement.blockedPositions.Contains(moveToPos))
                         {
                             var createUITriggerModification = new CreateUITriggerModification(parentAction, selfEntity, stateInformation.actionOriginPos, currentActionProcessId, currentSubActionProcessId,
-                                true,true, ClientTrigger.ActionEffect, (int)ClientActionEffectTrigger.EffectSpecial,targets[0].entityID);
+                                true,true, ClientTrigger.ActionEffect, (int)ActionVFX.EffectSpecial,targets[0].entityID);
                             stateInformation.matchOperation.AddModification(createUITriggerModification);
                             return false;   // player can't move it. 
                         }
@@ -328,26 +328,26 @@ namespace MatchLogic
             switch (moveToPos)
             {
                 case EntityPosition.Deck:
-                    return isPlayer1 ? BoardPos.BoardP1Deck : BoardPos.BoardP2Deck;
+                    return isPlayer1 ? BoardPos.Player1Deck : BoardPos.Player2Deck;
                 case EntityPosition.Hand:
-                    return isPlayer1 ? BoardPos.BoardP1Hand : BoardPos.BoardP2Hand;
+                    return isPlayer1 ? BoardPos.Player1Hand : BoardPos.Player2Hand;
                 case EntityPosition.Discard:
-                    return isPlayer1 ? BoardPos.BoardP1Discard : BoardPos.BoardP2Discard;
+                    return isPlayer1 ? BoardPos.Player1Discard : BoardPos.Player2Discard;
                 case EntityPosition.LostZone:
-                    return isPlayer1 ? BoardPos.BoardP1LostZone : BoardPos.BoardP2LostZone;
+                    return isPlayer1 ? BoardPos.Player1LostZone : BoardPos.Player2LostZone;
                 case EntityPosition.Prize:
-                    return isPlayer1 ? BoardPos.BoardP1PrizePile : BoardPos.BoardP2PrizePile;
+                    return isPlayer1 ? BoardPos.Player1Prize : BoardPos.Player2Prize;
                 case EntityPosition.Active:
-                    return isPlayer1 ? BoardPos.BoardP1Active : BoardPos.BoardP2Active;
+                    return isPlayer1 ? BoardPos.Player1Active : BoardPos.Player2Active;
                 case EntityPosition.Bench:
-                    return isPlayer1 ? BoardPos.BoardP1Bench : BoardPos.BoardP2Bench;
+                    return isPlayer1 ? BoardPos.Player1Bench : BoardPos.Player2Bench;
                 case EntityPosition.VisiblePending:
-                    return isPlayer1 ? BoardPos.BoardP1Pending : BoardPos.BoardP2Pending;
+                    return isPlayer1 ? BoardPos.Player1VisiblePending : BoardPos.Player2VisiblePending;
                 case EntityPosition.HiddenPending:
-                    return isPlayer1 ? BoardPos.BoardP1HiddenPending : BoardPos.BoardP2HiddenPending;
+                    return isPlayer1 ? BoardPos.Player1HiddenPending : BoardPos.Player2HiddenPending;
                 case EntityPosition.DeckBottom:
                     // deck bottom doesn't exist. Return the deck.
-                    return isPlayer1 ? BoardPos.BoardP1Deck : BoardPos.BoardP2Deck;
+                    return isPlayer1 ? BoardPos.Player1Deck : BoardPos.Player2Deck;
                 case EntityPosition.Stadium:
                     return BoardPos.BoardStadium;
                 default:

@@ -149,10 +149,10 @@ namespace MatchLogic
             string healEntityId = healTarget.entityID;
 
             //Check if we've already healed this card this turn
-            List<string> alreadyHealedTargetsThisTurn =
+            string alreadyHealedTargetsThisTurn =
                 casterEntity.GetMetaData<string>(MetaDataKey.PlayerCardsHealedThisTurn);
             // Adds each card at most once per turn to the owning player's list of healed cards.
-            if (!alreadyHealedTargetsThisTurn.Contains(healEntityId))
+            if (!alreadyHealedTargetsThisTurn.Contains($"[{healEntityId}]"))
             {
                 //We havent healed this entity yet so save that we just did
                 casterEntity.UpdateLatestMetaDataEntry<string>(MetaDataKey.PlayerCardsHealedThisTurn, healEntityId,

@@ -924,7 +924,7 @@ namespace MatchLogic
 
         public bool HasCurrentPlayer()
         {
-            return GetCurrentPlayerNumber() != (int) PlayerNumber.None;
+            return GetCurrentPlayerNumber() != (int) PlayerNumber.NONE;
         }
 
         /// <summary>
@@ -1502,7 +1502,7 @@ namespace MatchLogic
                         : activeAppliedStatusEffect.statusEffect.statusEffectType == StatusEffectKey.SpecialCondition))
                 {
                     //Did Block statusEffect Block the status effect we are checking for the block?
-                    if (blockStatusEffects.BlockedApplicationType != StatusEffectApplicationType.None &&
+                    if (blockStatusEffects.BlockedApplicationType != StatusEffectApplicationType.NONE &&
                         MatchUtils.DoesStatusEffectApplicationTypeMatch(blockStatusEffects.BlockedApplicationType, activeAppliedStatusEffect.statusEffect.statusEffectApplicationType))
                     {
                         //Does blocking statusEffect have conditions affect if it Blocks:
@@ -1528,7 +1528,7 @@ namespace MatchLogic
                     // Does statusEffectClass block?
                     //  ex. AppliedStatusEffect.statusEffect.statusEffectType == StatusEffect.statusEffectClass and blockedEffect.incomingConditions met
                     //      Hidden Bonds blocks all types of special conditions
-                    else if ((blockStatusEffects.statusEffectClass != StatusEffectKey.None)
+                    else if ((blockStatusEffects.statusEffectClass != StatusEffectKey.NONE)
                              && blockStatusEffects.statusEffectClass == activeAppliedStatusEffect.statusEffect.statusEffectType)
                     {
                         //INTERESTING BLOCKS:
@@ -1768,7 +1768,7 @@ namespace MatchLogic
                         && appliedStatusEffects[i].statusEffect.statusEffectType != StatusEffectKey.SpecialCondition)
                     {
                         //Did Block statusEffect Block the status effect we are checking for the block?
-                        if (blockStatusEffects.BlockedApplicationType != StatusEffectApplicationType.None &&
+                        if (blockStatusEffects.BlockedApplicationType != StatusEffectApplicationType.NONE &&
                             MatchUtils.DoesStatusEffectApplicationTypeMatch(blockStatusEffects.BlockedApplicationType, blockingAppliedEffect.statusEffect.statusEffectApplicationType))
                         {
                             //Does blocking statusEffect have conditions affect if it Blocks:
@@ -1793,7 +1793,7 @@ namespace MatchLogic
                         // Does statusEffectClass block?
                         //  ex. AppliedStatusEffect.statusEffect.statusEffectType == StatusEffect.statusEffectClass and blockedEffect.incomingConditions met
                         //      Hidden Bonds blocks all types of special conditions
-                        else if ((blockStatusEffects.statusEffectClass != StatusEffectKey.None) 
+                        else if ((blockStatusEffects.statusEffectClass != StatusEffectKey.NONE) 
                                  && blockStatusEffects.statusEffectClass == appliedStatusEffect.statusEffect.statusEffectType)
                         {
                             //INTERESTING BLOCKS:
@@ -1878,7 +1878,7 @@ namespace MatchLogic
                         && appliedStatusEffects[i].statusEffect.statusEffectType != StatusEffectKey.SpecialCondition)
                     {
                         //Did Block statusEffect Block the status effect we are checking for the block?
-                        if(blockStatusEffects.BlockedApplicationType != StatusEffectApplicationType.None &&
+                        if(blockStatusEffects.BlockedApplicationType != StatusEffectApplicationType.NONE &&
                             MatchUtils.DoesStatusEffectApplicationTypeMatch(blockStatusEffects.BlockedApplicationType, appliedStatusEffect.statusEffect.statusEffectApplicationType))
                         {
                             //Does blocking statusEffect have conditions affect if it Blocks:
@@ -1904,7 +1904,7 @@ namespace MatchLogic
                         // Does statusEffectClass block?
                         //  ex. AppliedStatusEffect.statusEffect.statusEffectType == StatusEffect.statusEffectClass and blockedEffect.incomingConditions met
                         //      Hidden Bonds blocks all types of special conditions
-                        else if((blockStatusEffects.statusEffectClass != StatusEffectKey.None) 
+                        else if((blockStatusEffects.statusEffectClass != StatusEffectKey.NONE) 
                                 && blockStatusEffects.statusEffectClass == appliedStatusEffect.statusEffect.statusEffectType)
                         {
                             //INTERESTING BLOCKS:
@@ -2185,7 +2185,7 @@ namespace MatchLogic
                     {
                         foreach (AppliedStatusEffect cardAppliedEffect in GetActiveStatusEffectsByType(typeof(BlockStatusEffects), card, stateInformation))
                         {
-                            if (MatchUtils.DoesStatusEffectApplicationTypeMatch((cardAppliedEffect.statusEffect as BlockStatusEffects)?.BlockedApplicationType ?? StatusEffectApplicationType.None,
+                            if (MatchUtils.DoesStatusEffectApplicationTypeMatch((cardAppliedEffect.statusEffect as BlockStatusEffects)?.BlockedApplicationType ?? StatusEffectApplicationType.NONE,
                                 blockerPairing.BlockerEffect.statusEffect.statusEffectApplicationType))
                             {
                                 matchingBlockEffectApplicationType = true;

@@ -424,7 +424,7 @@ namespace MatchLogic
                             // A gap of 2 turns means the applier's next turn has fully elapsed.
                             // For example, applied on turn 5, this expires on turn 7.
                             if (duration == PlayerDuration.UntilEndOfNextTurn && currentTurnCount - turnApplied >= 2 ||
-                                duration == PlayerDuration.Unknown)
+                                duration == PlayerDuration.UntilEndOfThisTurn)
                             {
                                 toRemove.Add(key);
                                 // Removes by reference, which is fine here because the loop runs
@@ -533,7 +533,7 @@ namespace MatchLogic
                     var currentTurnCount = boardEntity.GetMetaData<int>(MetaDataKey.TotalTurnCount);
                     var turnApplied = appliedEffect.turnApplied;
                     if (duration == PlayerDuration.UntilEndOfNextTurn && currentTurnCount - turnApplied >= 2 ||
-                        duration == PlayerDuration.Unknown)
+                        duration == PlayerDuration.UntilEndOfThisTurn)
                     {
                         expired.Add(appliedEffect);
                         // RemoveAt is safe during the reverse loop. OnStatusEffectRemoved is not
@@ -732,7 +732,7 @@ namespace MatchLogic
         internal bool RemoveStatusEffectsByApplicationType(StatusEffectApplicationType statusEffectApplicationType, EntityCategoryPlayerSubset playerSubset, StateInformation stateInformation)
         {
             List<AppliedStatusEffect> appliedEffectsOfTypeToRemove;
-            if (playerSubset == EntityCategoryPlayerSubset.None)
+            if (playerSubset == EntityCategoryPlayerSubset.NONE)
             {
                 appliedEffectsOfTypeToRemove = appliedStatusEffects.FindAll(effect => MatchUtils.DoesStatusEffectApplicationTypeMatch(statusEffectApplicationType, effect.statusEffect.statusEffectApplicationType));
             }

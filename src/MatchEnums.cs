@@ -39,7 +39,8 @@ namespace MatchLogic
         /// </summary>
         Retreat = 7,
         Stadium,
-        SpecialEnergy
+        SpecialEnergy,
+        Any
     }
 
     /// <summary>
@@ -52,7 +53,8 @@ namespace MatchLogic
         Fizzle,
         Fail,
         Confusion,
-        TeraBlock
+        TeraBlock,
+        EffectSpecial
     }
 
     /// <summary>

@@ -84,7 +84,7 @@ namespace MatchLogic
     }
 
     /// <summary>
-    /// Members are listed by game phase, not by number. Values run from 1 to 86, with 12 to 14
+    /// Members are listed by game phase, not by number. Values run from 1 to 88, with 12 to 14
     /// unused. Enum.GetValues and any sort by value follow the numbers, not this listing.
     /// </summary>
     public enum MatchEventType
@@ -173,7 +173,9 @@ namespace MatchLogic
         UsingGameAction = 52,
         EntityModified = 53,
         BetweenSubActionImmediate = 73,
-        ApplyingModifyRetreatEffect = 84
+        ApplyingModifyRetreatEffect = 84,
+        BeforeTurnStartPlayer1 = 87,
+        BeforeTurnStartPlayer2 = 88
     }
 
     /// <summary>
@@ -184,7 +186,8 @@ namespace MatchLogic
         NONE = 0,
         Standard = 1,
         SuddenDeath = 2,
-        Tutorial = 3
+        Tutorial = 3,
+        SINGLES = 4
     }
 
     /// <summary>
@@ -555,5 +558,14 @@ namespace MatchLogic
         ModifyGame = 29,
         PassiveVisualEffect = 30,
         VFXEffect = 31
+    }
+
+    /// <summary>
+    /// Values of MetaDataKey.PlayerSetupState: 0 while the player is still in setup; the game data
+    /// writes a positive value once setup is done.
+    /// </summary>
+    public enum SetupState
+    {
+        BasicStartNotSet = 0
     }
 }

@@ -95,7 +95,7 @@ namespace MatchLogic
 
                         if (operationSelectedAction.actionType == ActionType.Attack)
                         {
-                            ActionQueuer.QueueAttack(isFakeAction: false, operationSelectedAction, operationOrigin, operationOrigin, queue);
+                            ActionQueuer.QueueAttack(isTriggered: false, operationSelectedAction, operationOrigin, operationOrigin, queue);
                             break;
                         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using MatchLogic.Extensions;
 using MatchLogic.Utils;
 using Newtonsoft.Json;
 

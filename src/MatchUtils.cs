@@ -10,6 +10,7 @@ namespace MatchLogic
         public static readonly string RainbowEnergyString = "G|R|W|L|P|F|D|M|Y|C";
         public const char LEFT_BRACKET = '{';
         public const char RIGHT_BRACKET = '}';
+        public const int EnergyStringValueWithBracers = 3;
         public const char MULTI_ENERGY_SEPARATOR = '|';
         private const int DAMAGE_COUNTER_CONVERSION_AMOUNT = 10; // In future releases of the game, a conversion rate differing from PTCG's regular conversion rate may exist, which is why we're declaring it here like this
 
@@ -122,7 +123,7 @@ namespace MatchLogic
 
         // Checks to see if the boardPos is a prize position
         // Basically any prize
-        public static bool IsPrize(BoardPos thisPos)
+        public static bool IsPrize(this BoardPos thisPos)
         {
             return (thisPos == BoardPos.Player1Prize || thisPos == BoardPos.Player2Prize);
         }
@@ -910,7 +911,7 @@ namespace MatchLogic
             foreach (EnergyType energyType in energyTypes)
             {
                 // None contributes nothing, so an input made only of None gives an empty string.
-                if (energyType == EnergyType.None)
+                if (energyType == EnergyType.NONE)
                 {
                     continue;
                 }
@@ -1189,7 +1190,7 @@ namespace MatchLogic
 
                     // A general ability block without a specific name is skipped here because it
                     // is enforced somewhere else.
-                    if (bt.blockedCardActions == VariableDefs.ActionType.Ability && string.IsNullOrEmpty(e.strVal))
+                    if (bt.blockedCardActions == ActionType.Ability && string.IsNullOrEmpty(e.strVal))
                     {
                         // blocked an ability but no specific ability is listed, don't process this, it is already blocked, continue to loop through the other actions
                         continue;
@@ -1199,7 +1200,7 @@ namespace MatchLogic
                     // An empty strVal blocks every action name. Otherwise the board setting
                     // chooses between matching the full name and matching a substring.
                     var specificNameMatch = string.IsNullOrEmpty(e.strVal) || (useFullString ? DoesEffectEqualActionName(matchAction, e) : DoesEffectContainActionName(matchAction, e)); // Specific action name allowed, both ends need to match
-                    var blockActions = bt.blockedCardActions == VariableDefs.ActionType.Any || bt.blockedCardActions == matchAction.actionType;
+                    var blockActions = bt.blockedCardActions == ActionType.Any || bt.blockedCardActions == matchAction.actionType;
                     // properties always holds one entry, so the "Count == 0" branch is never
                     // taken. A NONE property makes ActionTypeMatches compare only the action type.
                     var actionPropertiesMatch = properties.Count == 0 || ActionTypeMatches(matchAction, matchAction.actionType, properties);
@@ -1252,26 +1253,26 @@ namespace MatchLogic
 
         // Checks the initial action type and compares it to potential matching actions
         // Could be an Attack compared to Any_GX or something similiar
-        public static bool DoesStatusEffectApplicationTypeMatch(VariableDefs.StatusEffectApplicationType searchType, VariableDefs.StatusEffectApplicationType compareType)
+        public static bool DoesStatusEffectApplicationTypeMatch(StatusEffectApplicationType searchType, StatusEffectApplicationType compareType)
         {
             if (searchType == compareType)
             {
                 return true;
             }
 
-            if (searchType == VariableDefs.StatusEffectApplicationType.Attack)
+            if (searchType == StatusEffectApplicationType.Attack)
             {
-                if (compareType == VariableDefs.StatusEffectApplicationType.AttackGX || compareType == VariableDefs.StatusEffectApplicationType.AttackVStar)
+                if (compareType == StatusEffectApplicationType.AttackGX || compareType == StatusEffectApplicationType.AttackVStar)
                 {
                     return true;
                 }
             }
 
-            if (searchType == VariableDefs.StatusEffectApplicationType.Trainer)
+            if (searchType == StatusEffectApplicationType.Trainer)
             {
-                if (compareType == VariableDefs.StatusEffectApplicationType.Item ||
-                    compareType == VariableDefs.StatusEffectApplicationType.Supporter ||
-                    compareType == VariableDefs.StatusEffectApplicationType.Tool)
+                if (compareType == StatusEffectApplicationType.Item ||
+                    compareType == StatusEffectApplicationType.Supporter ||
+                    compareType == StatusEffectApplicationType.Tool)
                 {
                     return true;
                 }
@@ -1729,7 +1730,7 @@ namespace MatchLogic
         /// If the list is null or empty, the method will return without performing a shuffle. 
         /// If the random number generator is null an exception will be thrown.
         /// </remarks>
-        public static bool ShuffleList<T>(List<T> listToShuffle, Utils.IRandomNumberGenerator randomNumberGenerator, List<int> excludedIndices = null)
+        public static bool ShuffleList<T>(this List<T> listToShuffle, Utils.IRandomNumberGenerator randomNumberGenerator, List<int> excludedIndices = null)
         {
             if (randomNumberGenerator == null)
             {
@@ -2053,9 +2054,9 @@ namespace MatchLogic
 
 		internal static bool ApplicationPlayerMatches(EntityCategoryPlayerSubset appliedByPlayerSubset, string appliedByEntityId, MatchEntity affectedEntity, StateInformation stateInformation)
 		{
-			// All matches any applier. For other subsets the applying entity must exist and be
+			// NONE matches any applier. For other subsets the applying entity must exist and be
 			// owned by the resolved player.
-			if (appliedByPlayerSubset != EntityCategoryPlayerSubset.All)
+			if (appliedByPlayerSubset != EntityCategoryPlayerSubset.NONE)
 			{
 				var appliedToEntity = stateInformation != null
 					? stateInformation.matchOperation?.workingBoard.GetEntityByID(appliedByEntityId)
@@ -2077,7 +2078,7 @@ namespace MatchLogic
 		
 		internal static void AddFizzleVfxModification(MatchAction parentAction, MatchEntity parentEntity, StateInformation stateInformation, string actionProcessID, string subActionProcessID, string bodyEntityId)
         {
-            CreateUITriggerModification fizzleVfx = new CreateUITriggerModification(parentAction, parentEntity, stateInformation.actionOriginPos, actionProcessID, subActionProcessID, true, true, ClientTrigger.ActionEffect, VariableDefs.VfxCategory.Fizzle, bodyEntityId);
+            CreateUITriggerModification fizzleVfx = new CreateUITriggerModification(parentAction, parentEntity, stateInformation.actionOriginPos, actionProcessID, subActionProcessID, true, true, ClientTrigger.ActionEffect, (int)ActionVFX.Fizzle, bodyEntityId);
             stateInformation.matchOperation.AddModification(fizzleVfx);
         }
 

@@ -158,7 +158,7 @@ namespace MatchLogic
                 }
             }
 
-            listTuples.Add(new Tuple<string, string>(nameof(MatchMessageToken.effectenergy), cardsGrouped.ToLower()));
+            listTuples.Add(new Tuple<string, string>("effectenergy", cardsGrouped.ToLower()));
             return listTuples;
         }
     }

@@ -370,7 +370,7 @@ namespace MatchLogic
                 parentAction,
                 selfEntity,
                 actionProcessID, subActionProcessID,
-                shuffleBeforeMove: shuffleBeforeMove);
+                shuffleBeforeMovement: shuffleBeforeMove);
             stateInformation.matchOperation.AddModification(shuffleCardsAction);
         }
 
@@ -406,7 +406,7 @@ namespace MatchLogic
 
             fromEntities.ShuffleList(new SystemRandomNumberGenerator(stateInformation.matchOperation.RandomSeedGenerator.GetRandomSeed()));
             var shuffleCardsAction = new ShuffleCardsModification(shuffledCards, BoardPos.NONE, parentAction, selfEntity,
-                actionProcessID, subActionProcessID, shuffleBeforeMove: shuffleBeforeMove);
+                actionProcessID, subActionProcessID, shuffleBeforeMovement: shuffleBeforeMove);
             stateInformation.matchOperation.AddModification(shuffleCardsAction);
         }
 

@@ -449,14 +449,14 @@ namespace MatchLogic
         {
             var hasBlocker = TryGetDamageCounterMovementBlocker(stateInformation, fromEntities, out var damageCounterMovementBlocker);
 
-            if (hasBlocker && damageCounterMovementBlocker?.statusEffect is BlockDamageCounterMovement)
+            if (hasBlocker && damageCounterMovementBlocker?.statusEffect is BlockDamageCounterMovement blockDamageCounterMovement)
             {
                 var blockedActionModification = new BlockedActionModification(stateInformation.matchOperation);
                 blockedActionModification.AddBlockedDelta(selfEntity, stateInformation.matchOperation, damageCounterMovementBlocker);
 
                 stateInformation.matchOperation.AddModification(blockedActionModification);
                 stateInformation.matchOperation.AddModification(
-                    damageCounterMovementBlocker.statusEffect.GetFeedbackModifications(parentAction, selfEntity, stateInformation, damageCounterMovementBlocker.appliedByEntityID,
+                    blockDamageCounterMovement.GetFeedbackModifications(parentAction, selfEntity, stateInformation, damageCounterMovementBlocker.appliedByEntityID,
                         damageCounterMovementBlocker.actionSourceID));
             }
 

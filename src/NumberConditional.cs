@@ -60,7 +60,7 @@ namespace MatchLogic
 				                      values);
 		}
 		
-		public static bool NumberCompare(ConditionalType type, int val1, int val2, List<int> valueList)
+		public static bool NumberCompare(ConditionalType type, int val1, int val2, List<int> valueList = null)
 		{
 			switch (type)
 			{

@@ -40,7 +40,7 @@ namespace MatchLogic
         /// battle flag count.
         /// </summary>
         public PlayerEntity(string userName, string userID, bool isPlayer1, MatchMode matchMode = MatchMode.Standard)
-            : base(userID, isPlayer1, isPlayer1 ? BoardPos.p1active : BoardPos.p2active)
+            : base(userID, isPlayer1, isPlayer1 ? BoardPos.Player1Active : BoardPos.Player2Active)
         {
             this.userName = userName;
             battleFlagCounts = new Dictionary<MatchBattleFlag, uint>();
@@ -304,7 +304,7 @@ namespace MatchLogic
         private static int EvaluatePlayerToDiscardFirst(StateInformation stateInformation, ModifyPlayerLimits modifyPlayerLimits, MatchEntity originEntity)
         {
             int discardPriority = 0;
-            if (modifyPlayerLimits.firstChoicePlayer != BoardPos.None)
+            if (modifyPlayerLimits.firstChoicePlayer != EntityCategoryPlayerSubset.NONE)
             {
                 discardPriority = EntityLocation.ShouldUseP1(originEntity, stateInformation, modifyPlayerLimits.firstChoicePlayer)
                     ? 1

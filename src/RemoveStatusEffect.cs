@@ -1,3 +1,4 @@
+using MatchLogic.Utils;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -115,7 +116,7 @@ namespace MatchLogic
                     continue;
                 }
 
-                if (statusEffectApplicationType != StatusEffectApplicationType.None && toEntity.RemoveStatusEffectsByApplicationType(statusEffectApplicationType, appliedByPlayerSubset, stateInformation))
+                if (statusEffectApplicationType != StatusEffectApplicationType.NONE && toEntity.RemoveStatusEffectsByApplicationType(statusEffectApplicationType, appliedByPlayerSubset, stateInformation))
                 {
                     AddRemoveEffectToModification(removeStatusEffectModification, toEntity, statusEffectClass, 0, statusEffectApplicationType, stateInformation);
                 }

@@ -1,6 +1,5 @@
 using MatchLogic.Utils;
 using Newtonsoft.Json;
-using Shared.Model;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
@@ -23,6 +22,11 @@ namespace MatchLogic
 
         }
 
+        public RemoveStatusEffectModification(MatchAction modificationAction, MatchEntity modificationOrigin, string actionProcessID, string subActionProcessID)
+            : base(modificationAction?.actionGuid, modificationOrigin?.entityID, actionProcessID, subActionProcessID, BoardPos.NONE)
+        {
+        }
+
         /// <summary>
         /// The entity is recorded as updated before the delta is added, so the two always match up.
         /// </summary>
@@ -30,7 +34,7 @@ namespace MatchLogic
                                 StatusEffectKey statusEffectClass,
                                 int statusEffectEnumType,
                                 StatusEffectApplicationType originActionType,
-                                TCGGame.StateInformation stateInformation)
+                                StateInformation stateInformation)
         {
             AddUpdatedEntity(entity);
             RemoveStatusEffectDeltas.Add(new RemoveStatusEffectDelta(entity, statusEffectClass, statusEffectEnumType, originActionType, stateInformation));
@@ -92,7 +96,7 @@ namespace MatchLogic
                                     StatusEffectKey statusEffectClass,
                                     int statusEffectEnumType,
                                     StatusEffectApplicationType originActionType,
-                                    TCGGame.StateInformation stateInformation)
+                                    StateInformation stateInformation)
             {
                 cardAddress = new CardAddress(entity, stateInformation);
                 this.originActionType = originActionType;

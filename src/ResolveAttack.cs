@@ -246,7 +246,7 @@ namespace MatchLogic
                 // for tracking purpose
                 entity.SetMetaData(MetaDataKey.CardPreviousDamageRecvThisTurn, damage.value, parentEntity.isPlayer1, stateInformation, PlayerDuration.UntilBeforeEndOfMyTurn);
                 entity.SetMetaData(MetaDataKey.CardPreviousDamageRecv, damage.value, parentEntity.isPlayer1, stateInformation, PlayerDuration.UntilBeforeEndOfMyNextTurn);
-                entity.SetMetaData(MetaDataKey.CardPosAfterBeingHit, EntityLocation.GetLocationFromBoardPos(entity.currentGamePos).ToString(), parentEntity.isPlayer1, stateInformation, PlayerDuration.UntilBeforeEndOfMyNextTurn);
+                entity.SetMetaData(MetaDataKey.CardPositionWhenAttacked, EntityLocation.GetLocationFromBoardPos(entity.currentGamePos).ToString(), parentEntity.isPlayer1, stateInformation, PlayerDuration.UntilBeforeEndOfMyNextTurn);
 
                 // Sum of final values over all targets, stored for the attacker below.
                 totalDamage += damage.value;
@@ -380,13 +380,13 @@ namespace MatchLogic
                         case ModifyDamage.EffectTag.ReduceDamageGiven:
                             var deduction = currentEffect.CalculateAndCacheStatusEffectIntValue(appliedByEntity, cardEntity, stateInformation);
                             damageModifier -= deduction;
-                            DamageTerm modifier = new DamageTerm(currentEffect.appliedByEntityID, currentEffect.actionSourceID, currentEffect.actionType, cardFormat.GetValueOrDefault(), -deduction, 0, GetType(), entityIDs: new List<string>() { cardEntity.entityID });
+                            DamageTerm modifier = new DamageTerm(currentEffect.appliedByEntityID, currentEffect.actionSourceID, currentEffect.actionType, cardFormat.GetValueOrDefault(), -deduction, 0, GetType(), appliedDamageDeltaEntityIds: new List<string>() { cardEntity.entityID });
                             influencingFactors.Add(StatusEffectDamageInfluencingFactor.GetInstance(currentEffect, new CardAddress(parentEntity, stateInformation), modifier));
                             continue;
                         case ModifyDamage.EffectTag.BoostDamageGiven:
                             var boost = currentEffect.CalculateAndCacheStatusEffectIntValue(appliedByEntity, cardEntity, stateInformation);
                             damageModifier += boost;
-                            DamageTerm m = new DamageTerm(currentEffect.appliedByEntityID, currentEffect.actionSourceID, currentEffect.actionType, cardFormat.GetValueOrDefault(), boost, 0, GetType(), entityIDs: new List<string>() { cardEntity.entityID });
+                            DamageTerm m = new DamageTerm(currentEffect.appliedByEntityID, currentEffect.actionSourceID, currentEffect.actionType, cardFormat.GetValueOrDefault(), boost, 0, GetType(), appliedDamageDeltaEntityIds: new List<string>() { cardEntity.entityID });
                             influencingFactors.Add(StatusEffectDamageInfluencingFactor.GetInstance(currentEffect, new CardAddress(parentEntity, stateInformation), m));
                             continue;
                         default:
@@ -728,7 +728,7 @@ namespace MatchLogic
                         var boost = currentEffect.CalculateAndCacheStatusEffectIntValue(appliedByEntity, cardEntity, stateInformation);
 
                         damage.value += boost;
-                        DamageTerm appliedDamage = new DamageTerm(currentEffect.appliedByEntityID, currentEffect.actionSourceID, currentEffect.actionType, cardFormat.GetValueOrDefault(), boost, 0, GetType(), entityIDs: new List<string>() { cardEntity.entityID });
+                        DamageTerm appliedDamage = new DamageTerm(currentEffect.appliedByEntityID, currentEffect.actionSourceID, currentEffect.actionType, cardFormat.GetValueOrDefault(), boost, 0, GetType(), appliedDamageDeltaEntityIds: new List<string>() { cardEntity.entityID });
                         influencingFactors.Add(StatusEffectDamageInfluencingFactor.GetInstance(currentEffect, new CardAddress(cardEntity, stateInformation), appliedDamage));
                     }
 
@@ -736,7 +736,7 @@ namespace MatchLogic
                     {
                         var deduction = currentEffect.CalculateAndCacheStatusEffectIntValue(appliedByEntity, cardEntity, stateInformation);
                         damage.value -= deduction;
-                        DamageTerm appliedDamage = new DamageTerm(currentEffect.appliedByEntityID, currentEffect.actionSourceID, currentEffect.actionType, cardFormat.GetValueOrDefault(), -deduction, 0, GetType(), entityIDs: new List<string>() { cardEntity.entityID });
+                        DamageTerm appliedDamage = new DamageTerm(currentEffect.appliedByEntityID, currentEffect.actionSourceID, currentEffect.actionType, cardFormat.GetValueOrDefault(), -deduction, 0, GetType(), appliedDamageDeltaEntityIds: new List<string>() { cardEntity.entityID });
                         influencingFactors.Add(StatusEffectDamageInfluencingFactor.GetInstance(currentEffect, new CardAddress(cardEntity, stateInformation), appliedDamage));
                     }
 
@@ -787,7 +787,7 @@ namespace MatchLogic
                     damage.value = 0;
                     // Both checks ran before the status test, so the Tera block result is known
                     // here.
-                    damage.specialVisualEffect = blockedByTeraDaldedor ? ActionVFX.TeraBlockFX : ActionVFX.EffectBlocked;
+                    damage.specialVisualEffect = blockedByTeraDaldedor ? ActionVFX.TeraBlock : ActionVFX.BasicBlock;
 
                     if (usedStatusEffects.Any())
                     {

@@ -113,7 +113,7 @@ namespace MatchLogic
             MatchEntity modificationOrigin,  
             string actionProcessID,
             string subActionProcessID,
-            Utils.BoardPos originPos = BoardPos.NONE,
+            BoardPos originPos = BoardPos.NONE,
             IMatchBoardPositionUtils matchBoardPositionUtils = null) 
             : base(modificationAction.actionGuid, modificationOrigin.entityID, actionProcessID, subActionProcessID, originPos, matchBoardPositionUtils)
         {
@@ -130,7 +130,7 @@ namespace MatchLogic
             }
         }
 
-        public void AddRevealedCard(MatchEntity entity, TCGGame.StateInformation stateInformation)
+        public void AddRevealedCard(MatchEntity entity, StateInformation stateInformation)
         {
             var delta = new RevealCardDelta()
             {

@@ -135,12 +135,12 @@ namespace MatchLogic
 						if(outcomeType == RPSOutcomeType.InsertActions){
 							stateInformation.matchOperation.GetCurrentAction().InsertSubActionsByIndex(subActionsToPerformOnWin, parentAction, "",
 									stateInformation.matchOperation.workingBoard);
-						}else if(outcomeType == RPSOutcomeType.Jump){
+						}else if(outcomeType == RPSOutcomeType.GoToSubAction){
 							// Only the first play case with a matching result is used; none
 							// matching leaves the process index unchanged.
 							foreach(var playCase in playCases){
 								if(playCase.result == RPSResult.Win){
-									stateInformation.matchOperation.GetCurrentAction().SetCurrentProcessIndex(playCase.jumpTo, restartIndex: true);
+									stateInformation.matchOperation.GetCurrentAction().SetCurrentProcessIndex(playCase.jumpTo, adjustUsingSubActionOffset: true);
 									break;
 								}
 							}
@@ -151,10 +151,10 @@ namespace MatchLogic
 						if(outcomeType == RPSOutcomeType.InsertActions){
 							stateInformation.matchOperation.GetCurrentAction().InsertSubActionsByIndex(subActionsToPerformOnLoss, parentAction, "",
 									stateInformation.matchOperation.workingBoard);
-						}else if(outcomeType == RPSOutcomeType.Jump){
+						}else if(outcomeType == RPSOutcomeType.GoToSubAction){
 							foreach(var playCase in playCases){
 								if(playCase.result == RPSResult.Loss){
-									stateInformation.matchOperation.GetCurrentAction().SetCurrentProcessIndex(playCase.jumpTo, restartIndex: true);
+									stateInformation.matchOperation.GetCurrentAction().SetCurrentProcessIndex(playCase.jumpTo, adjustUsingSubActionOffset: true);
 									break;
 								}
 							}
@@ -177,8 +177,8 @@ namespace MatchLogic
 				{
 					// Converts the self-relative result into player 1's result for the client.
 					rpsResult = selfEntity.isPlayer1
-					        ? (result == RPSResult.Win ? RPSPlayerResult.Win : RPSPlayerResult.Lose)
-					        : (result == RPSResult.Win ? RPSPlayerResult.Lose : RPSPlayerResult.Win);
+					        ? (result == RPSResult.Win ? RPSPlayerResult.Player1_Win : RPSPlayerResult.Player2_Win)
+					        : (result == RPSResult.Win ? RPSPlayerResult.Player2_Win : RPSPlayerResult.Player1_Win);
 				}
 				// After performing actions, create a ui trigger for display on the client
 				uiTriggerMod = new CreateUITriggerModification(parentAction, selfEntity, stateInformation.actionOriginPos,

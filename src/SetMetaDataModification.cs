@@ -25,7 +25,7 @@ namespace MatchLogic
             /// type rather than the type it was stored as.
             /// </summary>
             [JsonProperty] public object value;
-            [JsonProperty, DefaultValue(Utils.PlayerDuration.UntilCanceled)] public PlayerDuration duration = PlayerDuration.UntilCanceled;
+            [JsonProperty, DefaultValue(PlayerDuration.UntilCanceled)] public PlayerDuration duration = PlayerDuration.UntilCanceled;
             [JsonProperty] public bool isRevealed;
             public string Print(bool verbose)
             {
@@ -57,7 +57,7 @@ namespace MatchLogic
             MetaDataKey metaDataKey,
             object value, 
             PlayerDuration duration, 
-            TCGGame.StateInformation stateInformation)
+            StateInformation stateInformation)
         {
             // isRevealed captures whether the card was revealed when this was called, and
             // Privatize relies on it.

@@ -19,7 +19,9 @@ namespace MatchLogic
             Burn,
             Paralyze,
             Confuse,
-            Sleep
+            Sleep,
+            BadlyPoisoned,
+            PermanentSleep
         }
 
         [JsonProperty]

@@ -31,7 +31,7 @@ namespace MatchLogic
 		private Dictionary<EntityCategory, List<string>> _entityCategoryIDList = new Dictionary<EntityCategory, List<string>>();
 		private Dictionary<EntityCategory, List<MatchEntity>> _entityCategoryReferenceMap = new Dictionary<EntityCategory, List<MatchEntity>>();
 		public StateInformation() { }
-		public StateInformation(MatchOperation? matchOperation, MatchEvent? triggerEvent, QueuedAction? currentAction)
+		public StateInformation(MatchOperation? matchOperation, MatchEvent? triggerEvent = null, QueuedAction? currentAction = null)
 		{
 			this.matchOperation = matchOperation;
 			this.triggerEvent = triggerEvent;

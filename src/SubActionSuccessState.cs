@@ -30,7 +30,7 @@ namespace MatchLogic
         {
             // The current action must exist; a comparedIndex out of range is handled only by
             // GetSubActionSuccess.
-            MatchAction currentAction = stateInformation.matchOperation.GetCurrentAction();
+            QueuedAction currentAction = stateInformation.matchOperation.GetCurrentAction();
             bool successValue = currentAction.GetSubActionSuccess(comparedIndex);
             
             // conditionalResult FALSE asks whether the sub-action did not succeed.

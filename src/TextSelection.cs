@@ -387,6 +387,8 @@ namespace MatchLogic
             DragActive = 13,
             Quiz = 14,
             AttachFromPile = 15,
+            SelectReparentEntitiesFromEntitySlots = 16,
+            SelectReparentDestinationsFromEntityReparentSource = 17,
         }
 
         [JsonProperty]

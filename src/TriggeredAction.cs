@@ -57,7 +57,7 @@ namespace MatchLogic
                                         {
                                             // The block only applies when it names a format, and
                                             // that format equals the card's current format.
-                                            if (blockActions.blockedCardFormats != Format.None && blockActions.blockedCardFormats == card.GetCardFormat(stateInformation.matchOperation.workingBoard))
+                                            if (blockActions.blockedCardFormats != CardFormat.NONE && blockActions.blockedCardFormats == card.GetCardFormat(stateInformation.matchOperation.workingBoard))
                                             {
                                                 return false;
                                             }

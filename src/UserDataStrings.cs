@@ -1,5 +1,4 @@
 using System;
-using MatchLogic.Cards;
 using Newtonsoft.Json;
 
 namespace MatchLogic {

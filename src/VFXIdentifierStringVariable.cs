@@ -1,4 +1,3 @@
-using MatchLogic.Cards;
 using Newtonsoft.Json;
 
 namespace MatchLogic {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MatchLogic.Cards;
 using Newtonsoft.Json;
 using static MatchLogic.CardEntity;
 

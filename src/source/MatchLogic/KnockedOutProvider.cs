@@ -1,4 +1,3 @@
-using MatchLogic.Cards;
 
 namespace MatchLogic.source.MatchLogic {
 	public class KnockedOutProvider {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using MatchLogic.Cards;
-using MatchLogic.Cards.StatusEffects;
 
 namespace MatchLogic.source.MatchLogic.Utils
 {
@@ -35,7 +33,7 @@ namespace MatchLogic.source.MatchLogic.Utils
 
             // A minimal operation wrapping only this board, so cached values are computed against
             // its entities.
-            var matchOperation = new MatchOperation(
+            var matchOperation = new global::MatchLogic.MatchOperation(
                 matchBoard,
                 null,
                 null,

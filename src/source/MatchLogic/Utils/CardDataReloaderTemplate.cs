@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using MatchLogic.Cards;
 
 namespace MatchLogic.source.MatchLogic.Utils
 {

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using MatchLogic;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace MatchLogic.Tests
+{
+    public class SaveAndRestoreTests
+    {
+        [Fact]
+        public void JsonMatchBoardProviderReadsBackAStandardJsonBoard()
+        {
+            var board = new MatchBoard("match-1", GameMode.Standard, "p1", "Ann", new[] { "card-a", "card-b" }, "p2", "Bo", new[] { "card-c" },
+                new DateBasedVersion(DateTime.UtcNow), MatchMode.Standard, 6, false, new Dictionary<string, bool>());
+            string json = JsonConvert.SerializeObject(board, SerializeResolver.settings);
+
+            MatchBoard restored = new JsonMatchBoardProvider(json).GetMatchBoard();
+
+            Assert.Equal("match-1", restored.matchID);
+            Assert.Equal(board.player1.entityID, restored.player1.entityID);
+            Assert.Equal(new[] { "card-a", "card-b" }, restored.p1Deck.ConvertAll(c => c.cardSourceID));
+            Assert.Equal(board.p2Deck[0].entityID, restored.p2Deck[0].entityID);
+        }
+
+        [Fact]
+        public void JsonMatchBoardProviderRefusesEmptyText()
+        {
+            Assert.Throws<ArgumentException>(() => new JsonMatchBoardProvider("  "));
+        }
+    }
+}
