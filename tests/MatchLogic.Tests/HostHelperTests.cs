@@ -65,7 +65,7 @@ namespace MatchLogic.Tests
             }
             finally
             {
-                CardCache.Clear();
+                MatchLogic.Example.Host.LoadData(MatchLogic.Example.Host.DataFolder);
             }
         }
 

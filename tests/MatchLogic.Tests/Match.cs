@@ -4,6 +4,9 @@ using MatchLogic.Example;
 using MatchLogic.Utils;
 using Xunit;
 
+// The card and game data caches are static and process-wide, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MatchLogic.Tests
 {
     /// <summary>
