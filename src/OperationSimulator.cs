@@ -67,7 +67,7 @@ namespace MatchLogic
                 return new List<MatchBoard>();
             }
 
-            MatchOperation simulationOperation = new MatchOperation(initialBoard, true);
+            MatchOperation simulationOperation = new MatchOperation(initialBoard.CopyMatchBoard(), true);
 
             // An operation that is already waiting for input cannot simulate, so it returns empty.
             if (simulationOperation.status == OperationStatus.WaitingForInput)

@@ -40,9 +40,9 @@ namespace MatchLogic.Tests
         }
 
         /// <summary>Starts a match and answers setup with the first basic of each hand and an empty bench.</summary>
-        public static MatchOperation Started(int seed = 1)
+        public static MatchOperation Started(int seed = 1, bool debug = false)
         {
-            var operation = Start(seed);
+            var operation = Start(seed, debug);
             while (operation.status == OperationStatus.WaitingForInput) ChooseFirst(operation);
             Assert.Equal(OperationStatus.Finished, operation.status);
             return operation;
@@ -54,6 +54,8 @@ namespace MatchLogic.Tests
         public static int CurrentPlayer(MatchOperation operation) =>
             operation.workingBoard.boardEntity.GetMetaData<int>(MetaDataKey.GameCurrentPlayer);
 
+        public static CardEntity Active(MatchBoard board, int number) => number == 1 ? board.p1Active : board.p2Active;
+
         public static List<CardEntity> Hand(MatchOperation operation, int number) =>
             number == 1 ? operation.workingBoard.p1Hand : operation.workingBoard.p2Hand;
 
@@ -61,5 +63,13 @@ namespace MatchLogic.Tests
             string target = "", BoardPos targetPos = BoardPos.NONE, string actionGuid = "", int seed = 1) =>
             Host.Play(operation, new PlayerOperation(type, operation.matchID, origin ?? Player(operation, player).entityID,
                 actionGuid, target, targetPos, player == 1 ? "p1" : "p2"), new FixedSeedGenerator(seed));
+
+        /// <summary>The player in turn attaches the first energy card of their hand to their active.</summary>
+        public static MatchOperation AttachEnergy(MatchOperation operation)
+        {
+            int player = CurrentPlayer(operation);
+            var energy = Hand(operation, player).First(c => c.GetCardFormat(operation.workingBoard) == CardFormat.BasicEnergy);
+            return Play(operation, OperationType.Attach, player, energy.entityID, Active(operation.workingBoard, player).entityID);
+        }
     }
 }
