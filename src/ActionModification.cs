@@ -143,7 +143,7 @@ namespace MatchLogic
 
         /// <summary>
         /// When the ID list is longer than the entity list (for example, after deserializing
-        /// privatized data), entries are rebuilt from the board's current state. Any explicit
+        /// data without the entries), entries are rebuilt from the board's current state. Any explicit
         /// prevPos/curPos overrides are lost, and an ID missing from the board ends up passing
         /// whatever GetEntityByID returns.
         /// </summary>
@@ -180,11 +180,16 @@ namespace MatchLogic
 
         public void RemoveUpdatedEntity(string entityID)
         {
-            // Removes only the first entry for this ID, and leaves updatedEntityIDs unchanged.
+            // Removes only the first entry for this ID; the ID leaves updatedEntityIDs with its
+            // last entry.
             var index = updatedEntities.FindIndex(x => { return x.entityID == entityID; });
             if (index > -1)
             {
                 updatedEntities.RemoveAt(index);
+                if (!HasUpdatedEntity(entityID))
+                {
+                    updatedEntityIDs.Remove(entityID);
+                }
             }
         }
 

@@ -49,7 +49,22 @@ namespace MatchLogic
         public CatchUpData(MatchBoard mb, MatchOperation matchOperation, int index, string playerId,
             bool isInputUpdate, IMatchOperationResultEntityProvider matchOperationResultEntityProvider)
         {
-            matchBoard = mb;
+            // The snapshot is a copy in which the cards this player may not see are PRIVATE cards.
+            matchBoard = mb.CopyMatchBoard();
+            foreach (var (cards, pos) in new[]
+                     {
+                         (matchBoard.p1Hand, BoardPos.Player1Hand), (matchBoard.p2Hand, BoardPos.Player2Hand),
+                         (matchBoard.p1Deck, BoardPos.Player1Deck), (matchBoard.p2Deck, BoardPos.Player2Deck),
+                         (matchBoard.p1Prize, BoardPos.Player1Prize), (matchBoard.p2Prize, BoardPos.Player2Prize),
+                         (matchBoard.p1HiddenPending, BoardPos.Player1HiddenPending), (matchBoard.p2HiddenPending, BoardPos.Player2HiddenPending)
+                     })
+            {
+                if (MatchUtils.IsPosPrivateToPlayer(pos, mb.IsPlayer1(playerId)))
+                {
+                    matchBoard.PrivatizeNonRevealedEntitiesAndSetBoardPositions(cards, pos);
+                }
+            }
+            matchBoard.RebuildEntityList();
             messageIndex = index;
             operationId = matchOperation.operationID;
             operationStatus = matchOperation.status;
@@ -71,7 +86,7 @@ namespace MatchLogic
                 if ((playerSelection.ForPlayer1() && mb.IsPlayer1(playerId)) ||
                     (playerSelection.ForPlayer2() && mb.IsPlayer2(playerId)))
                 {
-                    playerSelectionInfo = new PlayerSelectionInfo(playerSelection, matchOperation);
+                    playerSelectionInfo = new PlayerSelectionInfo(playerSelection.CopySelection(), matchOperation);
                 }
                 else
                 {

@@ -918,7 +918,7 @@ namespace MatchLogic
                             {
                                 foreach (var group in entitySel.selectionGroups)
                                 {
-                                    if (group.selectedOptions.Count == 0)
+                                    if (group.selectedOptions.Count == 0 && !oldSelection.isComplete)
                                     {
                                         return;
                                     } 

@@ -197,9 +197,9 @@ namespace MatchLogic
                 actionModifications.Add(action);
             }
 
-            // From here the list is the board's own. Entries private to this player are removed
-            // from it below.
-            updatedAbilityStates = matchOperation.workingBoard.updatedAbilityStates;
+            // A copy of the board's list, so that removing the entries private to this player
+            // below leaves them for the other player's result.
+            updatedAbilityStates = new List<string>(matchOperation.workingBoard.updatedAbilityStates);
 
             // Walks backwards so RemoveAt never shifts an entry not yet visited.
             for (int i = updatedAbilityStates.Count - 1; i >= 0; i--)

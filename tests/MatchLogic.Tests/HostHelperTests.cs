@@ -65,7 +65,8 @@ namespace MatchLogic.Tests
             }
             finally
             {
-                CardCache.Clear();
+                // The shipped data back in the cache, for the tests that play matches.
+                MatchLogic.Example.Host.LoadData(MatchLogic.Example.Host.DataFolder);
             }
         }
 

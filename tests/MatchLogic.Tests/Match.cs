@@ -4,6 +4,9 @@ using MatchLogic.Example;
 using MatchLogic.Utils;
 using Xunit;
 
+// The tests share the library's static card cache and logger, which some of them replace.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MatchLogic.Tests
 {
     /// <summary>
@@ -18,6 +21,10 @@ namespace MatchLogic.Tests
 
         public static MatchOperation Start(int seed = 1, bool debug = false) =>
             Host.StartMatch("match-" + seed, debug, new FixedSeedGenerator(seed));
+
+        /// <summary>A new match operation, not yet queued or handled; its seeds come from the library's own generator.</summary>
+        public static MatchOperation Unstarted(string matchID) => new MatchOperation(matchID, GameMode.Standard, GameplayType.Casual,
+            "p1", "Ann", Host.FireDeck, 1200, true, true, false, "p2", "Bo", Host.GrassDeck, 1200, true, true, false, new DateBasedVersion(System.DateTime.UtcNow));
 
         /// <summary>Answers the pending entity selection with the given entities (its first group).</summary>
         public static bool Choose(MatchOperation operation, params string[] entityIDs)
@@ -53,6 +60,37 @@ namespace MatchLogic.Tests
 
         public static List<CardEntity> Hand(MatchOperation operation, int number) =>
             number == 1 ? operation.workingBoard.p1Hand : operation.workingBoard.p2Hand;
+
+        /// <summary>
+        /// The current player attaches the first energy card of their hand to their active, then uses
+        /// the attack or, with none given, ends the turn.
+        /// </summary>
+        public static MatchOperation Turn(MatchOperation operation, string attackGuid = null)
+        {
+            int player = CurrentPlayer(operation);
+            var active = player == 1 ? operation.workingBoard.p1Active : operation.workingBoard.p2Active;
+            var energy = Hand(operation, player).First(c => c.cardSource.cardFormat == CardFormat.BasicEnergy);
+            var attached = Play(operation, OperationType.Attach, player, energy.entityID, active.entityID);
+            Assert.NotSame(operation, attached);
+            var next = attackGuid == null ? Play(attached, OperationType.End, player)
+                : Play(attached, OperationType.Use, player, active.entityID, actionGuid: attackGuid);
+            Assert.NotSame(attached, next);
+            return next;
+        }
+
+        /// <summary>
+        /// Seed 3: player 2 benches a basic, player 1's active knocks out player 2's active in two
+        /// attacks and is left to choose a prize (then player 2 promotes).
+        /// </summary>
+        public static MatchOperation PrizeChoice()
+        {
+            var operation = Started(3);
+            var basic = Hand(operation, 2).First(c => c.cardSource.cardStage == CardStage.Basic);
+            operation = Play(operation, OperationType.Place, 2, basic.entityID, targetPos: BoardPos.Player2Bench);
+            foreach (string attack in new[] { null, "ML-001-atk1", null, "ML-001-atk1" }) operation = Turn(operation, attack);
+            Assert.Equal("ko-prize", operation.GetPreviousSelection().variableSelection.variableSelectionSettings.selectionID);
+            return operation;
+        }
 
         public static MatchOperation Play(MatchOperation operation, OperationType type, int player, string origin = null,
             string target = "", BoardPos targetPos = BoardPos.NONE, string actionGuid = "", int seed = 1) =>

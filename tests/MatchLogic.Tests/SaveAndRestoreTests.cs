@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MatchLogic;
+using MatchLogic.Example;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -21,6 +22,19 @@ namespace MatchLogic.Tests
             Assert.Equal(board.player1.entityID, restored.player1.entityID);
             Assert.Equal(new[] { "card-a", "card-b" }, restored.p1Deck.ConvertAll(c => c.cardSourceID));
             Assert.Equal(board.p2Deck[0].entityID, restored.p2Deck[0].entityID);
+        }
+
+        [Fact]
+        public void ARestoredOperationReadsBackEqualAndPlaysOnAsTheOriginal()
+        {
+            var operation = Match.Started(3);
+            string json = operation.PrintJson();
+            var restored = JsonConvert.DeserializeObject<MatchOperation>(json, DeserializeResolver.settings);
+
+            Assert.Equal(json, restored.PrintJson());
+            Assert.Equal(json, operation.CopyOperation().PrintJson());
+            Assert.Equal(operation.workingBoard.PrintJson(), operation.workingBoard.CopyMatchBoard().PrintJson());
+            Assert.Equal(Host.Describe(Match.Turn(operation)), Host.Describe(Match.Turn(restored)));
         }
 
         [Fact]
