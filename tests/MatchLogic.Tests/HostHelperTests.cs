@@ -66,6 +66,7 @@ namespace MatchLogic.Tests
             finally
             {
                 CardCache.Clear();
+                Example.Host.LoadData(Example.Host.DataFolder);
             }
         }
 

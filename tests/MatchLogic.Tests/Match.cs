@@ -4,6 +4,10 @@ using MatchLogic.Example;
 using MatchLogic.Utils;
 using Xunit;
 
+// Tests swap the process-wide caches, and matches share the cached game actions whose sub-actions keep
+// per-run state: run the tests one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MatchLogic.Tests
 {
     /// <summary>
@@ -58,5 +62,16 @@ namespace MatchLogic.Tests
             string target = "", BoardPos targetPos = BoardPos.NONE, string actionGuid = "", int seed = 1) =>
             Host.Play(operation, new PlayerOperation(type, operation.matchID, origin ?? Player(operation, player).entityID,
                 actionGuid, target, targetPos, player == 1 ? "p1" : "p2"), new FixedSeedGenerator(seed));
+
+        /// <summary>Makes the match's coin flips come up as given (true = heads), in order; the last one repeats.</summary>
+        public static void Coins(MatchOperation operation, params bool[] heads) =>
+            operation.CoinFlipRandomBoolGetterOverride = new FixedCoins { heads = heads };
+
+        private class FixedCoins : IRandomBoolGetter
+        {
+            public bool[] heads;
+            private int flips;
+            public bool GetRandomBool() => heads[System.Math.Min(flips++, heads.Length - 1)];
+        }
     }
 }
