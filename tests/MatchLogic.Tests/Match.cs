@@ -4,7 +4,8 @@ using MatchLogic.Example;
 using MatchLogic.Utils;
 using Xunit;
 
-// The card and game data caches are static and process-wide, so the tests run one at a time.
+// Tests swap the process-wide caches, and matches share the cached game actions whose sub-actions keep
+// per-run state: run the tests one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MatchLogic.Tests
@@ -103,6 +104,17 @@ namespace MatchLogic.Tests
             int player = CurrentPlayer(operation);
             var energy = Hand(operation, player).First(c => c.GetCardFormat(operation.workingBoard) == CardFormat.BasicEnergy);
             return Play(operation, OperationType.Attach, player, energy.entityID, Active(operation.workingBoard, player).entityID);
+        }
+
+        /// <summary>Makes the match's coin flips come up as given (true = heads), in order; the last one repeats.</summary>
+        public static void Coins(MatchOperation operation, params bool[] heads) =>
+            operation.CoinFlipRandomBoolGetterOverride = new FixedCoins { heads = heads };
+
+        private class FixedCoins : IRandomBoolGetter
+        {
+            public bool[] heads;
+            private int flips;
+            public bool GetRandomBool() => heads[System.Math.Min(flips++, heads.Length - 1)];
         }
     }
 }
