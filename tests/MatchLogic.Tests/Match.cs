@@ -4,6 +4,9 @@ using MatchLogic.Example;
 using MatchLogic.Utils;
 using Xunit;
 
+// Host helper tests replace and clear the static card cache and logger, so no test runs beside them.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MatchLogic.Tests
 {
     /// <summary>
@@ -16,8 +19,12 @@ namespace MatchLogic.Tests
             Host.LoadData(Host.DataFolder);
         }
 
-        public static MatchOperation Start(int seed = 1, bool debug = false) =>
-            Host.StartMatch("match-" + seed, debug, new FixedSeedGenerator(seed));
+        public static MatchOperation Start(int seed = 1, bool debug = false)
+        {
+            // A test of the card cache may have cleared it since the data was loaded.
+            if (!CardCache.CachedCards.ContainsKey("ML-001")) Host.LoadData(Host.DataFolder);
+            return Host.StartMatch("match-" + seed, debug, new FixedSeedGenerator(seed));
+        }
 
         /// <summary>Answers the pending entity selection with the given entities (its first group).</summary>
         public static bool Choose(MatchOperation operation, params string[] entityIDs)
@@ -53,6 +60,10 @@ namespace MatchLogic.Tests
 
         public static List<CardEntity> Hand(MatchOperation operation, int number) =>
             number == 1 ? operation.workingBoard.p1Hand : operation.workingBoard.p2Hand;
+
+        /// <summary>The entity ID of the first card with this name in the player's hand.</summary>
+        public static string InHand(MatchOperation operation, int number, string cardName) =>
+            Hand(operation, number).First(c => c.cardName == cardName).entityID;
 
         public static MatchOperation Play(MatchOperation operation, OperationType type, int player, string origin = null,
             string target = "", BoardPos targetPos = BoardPos.NONE, string actionGuid = "", int seed = 1) =>
