@@ -93,6 +93,10 @@ namespace MatchLogic.Tests
             return operation;
         }
 
+        /// <summary>The entity ID of the first card with this name in the player's hand.</summary>
+        public static string InHand(MatchOperation operation, int number, string cardName) =>
+            Hand(operation, number).First(c => c.cardName == cardName).entityID;
+
         public static MatchOperation Play(MatchOperation operation, OperationType type, int player, string origin = null,
             string target = "", BoardPos targetPos = BoardPos.NONE, string actionGuid = "", int seed = 1) =>
             Host.Play(operation, new PlayerOperation(type, operation.matchID, origin ?? Player(operation, player).entityID,
