@@ -13,7 +13,7 @@ namespace MatchLogic.Tests
     /// </summary>
     public class AttackTests
     {
-        private static CardEntity Active(MatchOperation op, int player) => player == 1 ? op.workingBoard.p1Active : op.workingBoard.p2Active;
+        private static CardEntity Active(MatchOperation op, int player) => Match.Active(op.workingBoard, player);
 
         private static MatchOperation Attach(MatchOperation op, int player) => Match.Play(op, OperationType.Attach, player,
             Match.Hand(op, player).First(c => c.baseCardFormat == CardFormat.BasicEnergy).entityID, Active(op, player).entityID);
@@ -21,8 +21,7 @@ namespace MatchLogic.Tests
         private static MatchOperation Use(MatchOperation op, int player, string attack) =>
             Match.Play(op, OperationType.Use, player, Active(op, player).entityID, actionGuid: attack);
 
-        private static MatchOperation Bench(MatchOperation op, int player, string name) => Match.Play(op, OperationType.Place, player,
-            Match.Hand(op, player).First(c => c.cardName == name).entityID, targetPos: player == 1 ? BoardPos.Player1Bench : BoardPos.Player2Bench);
+        private static MatchOperation Bench(MatchOperation op, int player, string name) => Match.Bench(op, player, Match.InHand(op, player, name));
 
         private static MatchOperation End(MatchOperation op, int player) => Match.Play(op, OperationType.End, player);
 

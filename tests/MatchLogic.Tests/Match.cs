@@ -87,11 +87,15 @@ namespace MatchLogic.Tests
         {
             var operation = Started(3);
             var basic = Hand(operation, 2).First(c => c.cardSource.cardStage == CardStage.Basic);
-            operation = Play(operation, OperationType.Place, 2, basic.entityID, targetPos: BoardPos.Player2Bench);
+            operation = Bench(operation, 2, basic.entityID);
             foreach (string attack in new[] { null, "ML-001-atk1", null, "ML-001-atk1" }) operation = Turn(operation, attack);
             Assert.Equal("ko-prize", operation.GetPreviousSelection().variableSelection.variableSelectionSettings.selectionID);
             return operation;
         }
+
+        /// <summary>The player places the card from their hand on their bench.</summary>
+        public static MatchOperation Bench(MatchOperation operation, int player, string cardID) =>
+            Play(operation, OperationType.Place, player, cardID, "", player == 1 ? BoardPos.Player1Bench : BoardPos.Player2Bench);
 
         /// <summary>The entity ID of the first card with this name in the player's hand.</summary>
         public static string InHand(MatchOperation operation, int number, string cardName) =>

@@ -12,23 +12,20 @@ namespace MatchLogic.Tests
     {
         private static bool IsBasic(CardEntity card) => card.cardSource.cardFormat == CardFormat.Daldedor && card.cardSource.cardStage == CardStage.Basic;
 
-        private static MatchOperation Place(MatchOperation op, int player, string cardID) =>
-            Play(op, OperationType.Place, player, cardID, "", player == 1 ? BoardPos.Player1Bench : BoardPos.Player2Bench);
-
         [Fact]
         public void PlaceBenchesBasicsFromHandUntilTheBenchIsFull()
         {
             var op = Started(252); // player 2 begins with six basics in hand
-            Assert.Same(op, Place(op, 2, Hand(op, 2).First(c => !IsBasic(c)).entityID));
-            Assert.Same(op, Place(op, 2, op.workingBoard.p2Deck.First(IsBasic).entityID));
+            Assert.Same(op, Bench(op, 2, Hand(op, 2).First(c => !IsBasic(c)).entityID));
+            Assert.Same(op, Bench(op, 2, op.workingBoard.p2Deck.First(IsBasic).entityID));
             for (int i = 0; i < 5; i++)
             {
-                var next = Place(op, 2, Hand(op, 2).First(IsBasic).entityID);
+                var next = Bench(op, 2, Hand(op, 2).First(IsBasic).entityID);
                 Assert.NotSame(op, next);
                 op = next;
             }
             Assert.Equal(5, op.workingBoard.p2Bench.Count);
-            Assert.Same(op, Place(op, 2, Hand(op, 2).First(IsBasic).entityID));
+            Assert.Same(op, Bench(op, 2, Hand(op, 2).First(IsBasic).entityID));
         }
 
         [Fact]
@@ -57,7 +54,7 @@ namespace MatchLogic.Tests
             op = Play(Play(op, OperationType.End, 1), OperationType.End, 2);
             op = Play(op, OperationType.Attach, 1, InHand(op, 1, "Fire Energy"), active);
             string benched = InHand(op, 1, "Cindercub");
-            op = Place(op, 1, benched);
+            op = Bench(op, 1, benched);
             Assert.Same(op, Play(op, OperationType.Evolve, 1, InHand(op, 1, "Blazehound"), benched));
 
             op = Play(op, OperationType.Evolve, 1, InHand(op, 1, "Blazehound"), active);
@@ -122,7 +119,7 @@ namespace MatchLogic.Tests
             Assert.Equal(deck - 1, op.workingBoard.p2Deck.Count);
             Assert.Same(op, Play(op, OperationType.Use, 2, buck, "", BoardPos.NONE, "ML-004-use"));
 
-            op = Place(op, 2, InHand(op, 2, "Dewmole"));
+            op = Bench(op, 2, InHand(op, 2, "Dewmole"));
             Assert.Equal(deck - 2, op.workingBoard.p2Deck.Count);
         }
 
@@ -132,7 +129,7 @@ namespace MatchLogic.Tests
             var op = Started(2); // Cindercub (retreat 1) active, Sparkit and Fire Energy in hand
             var cub = op.workingBoard.p1Active;
             Assert.Same(op, Play(op, OperationType.Retreat, 1, cub.entityID));
-            op = Place(op, 1, InHand(op, 1, "Sparkit"));
+            op = Bench(op, 1, InHand(op, 1, "Sparkit"));
             Assert.Same(op, Play(op, OperationType.Retreat, 1, cub.entityID));
             op = Play(op, OperationType.Attach, 1, InHand(op, 1, "Fire Energy"), cub.entityID);
 
