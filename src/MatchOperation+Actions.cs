@@ -309,7 +309,7 @@ namespace MatchLogic
             {
                 return false;
             }
-            if (operationActionQueue.Count > 0)
+            if (operationActionQueue.Count > 0 || shouldQueueEndTurnEvents)
             {
                 Handle();
                 if (ErrorOrLoss(isPlayer1, failOnEndTurn))

@@ -1625,7 +1625,7 @@ namespace MatchLogic
                 actionGuid,
                 "",
                 BoardPos.Board,
-                operation.playerOperation.accountID);
+                operation.workingBoard.GetEntityByID(cardEntityID)?.ownerPlayerId);
             MatchOperation matchOperation = CopyOperation();
             matchOperation.SetPlayerOperation(playerOperation);
 

@@ -97,7 +97,10 @@ namespace MatchLogic
             simulationOperation = new MatchOperation(new PlayerOperation(OperationType.Use, simulationOperation.matchID, ownerEntity.entityID, matchAction.actionGuid, targetEntityID, BoardPos.Board, playerId),
                                                      simulationOperation, true);
             simulationOperation.QueuePlayerOperation();
-            simulationOperation.Handle();
+            if (simulationOperation.status != OperationStatus.Error)
+            {
+                simulationOperation.Handle();
+            }
 
             if (simulationOperation.status == OperationStatus.Error)
             {

@@ -50,6 +50,45 @@ namespace MatchLogic.Tests
         }
 
         [Fact]
+        public void CardActionChecksAndHintsAskAsTheCardsOwnerAfterTheOtherPlayersEnd()
+        {
+            // Three turns of attaching an energy and ending: the player in turn has an energy, and the last move is the other player's End.
+            var operation = Match.Turn(Match.Turn(Match.Turn(Match.Started())));
+            var active = Match.Active(operation.workingBoard, Match.CurrentPlayer(operation));
+            string attack = active.cardSource.useActions[0].actionGuid, state = operation.PrintJson();
+
+            Assert.NotEqual(active.ownerPlayerId, operation.playerOperation.accountID);
+            Assert.True(operation.CanPerformCardAction(operation, active.entityID, attack));
+            Assert.True(operation.GetExtraMatchOperationData().extraCardEntityData.First(c => c.testCardUseActions.ContainsKey(attack)).testCardUseActions[attack]);
+            Assert.Equal(state, operation.PrintJson());
+        }
+
+        [Fact]
+        public void CheckWithoutLosingRunsTheEndOfTurnOfAnEnd()
+        {
+            var operation = SecondTurnWithEnergy();
+            int player = Match.CurrentPlayer(operation);
+            string state = operation.PrintJson();
+            var end = new MatchOperation(new PlayerOperation(OperationType.End, operation.matchID, Match.Player(operation, player).entityID,
+                "", "", BoardPos.NONE, player == 1 ? "p1" : "p2"), operation);
+
+            Assert.False(end.CanPerformOperationWithoutLosing(player == 1, true));
+            Assert.Equal(state, operation.PrintJson());
+        }
+
+        [Fact]
+        public void SimulatorGivesNoBoardsForAnAttackByThePlayerNotInTurn()
+        {
+            var operation = SecondTurnWithEnergy();
+            var other = Match.Active(operation.workingBoard, 3 - Match.CurrentPlayer(operation));
+            string state = operation.PrintJson();
+
+            Assert.Empty(new OperationSimulator().SimulateMatchActionToProducePotentialBoardStates(operation.workingBoard, other,
+                operation.workingBoard.GetActionByGUID(other.cardSource.useActions[0].actionGuid), 1));
+            Assert.Equal(state, operation.PrintJson());
+        }
+
+        [Fact]
         public void DebugMatchRunsTheDebugActionsAndForceWinEndsTheGameForItsUser()
         {
             var operation = Match.Started(debug: true);
