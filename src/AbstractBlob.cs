@@ -347,6 +347,10 @@ namespace MatchLogic
         public object ConvertToObject()
         {
             object newObject = null;
+            if (data_Null)
+            {
+                return newObject;
+            }
 
             if (data_Type == typeof(string))
             {

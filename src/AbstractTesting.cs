@@ -239,7 +239,7 @@ namespace MatchLogic
                     abstractTestResults.Log("Value - " + oldType + " - " + oldObject + " != " + newObject + "\n");
                 }
             }
-            else if (oldType.IsValueType)
+            else if (oldType.IsValueType || oldObject is string)
             {
                 result = oldObject.Equals(newObject);
                 if (!result)

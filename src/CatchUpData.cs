@@ -50,19 +50,33 @@ namespace MatchLogic
             bool isInputUpdate, IMatchOperationResultEntityProvider matchOperationResultEntityProvider)
         {
             // The snapshot is a copy in which the cards this player may not see are PRIVATE cards.
+            // While either player is in setup, the other player's active and bench are hidden too,
+            // as the result hides their moves.
             matchBoard = mb.CopyMatchBoard();
+            bool isPlayer1 = mb.IsPlayer1(playerId);
+            bool inSetup = mb.player1.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0 ||
+                           mb.player2.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0;
             foreach (var (cards, pos) in new[]
                      {
                          (matchBoard.p1Hand, BoardPos.Player1Hand), (matchBoard.p2Hand, BoardPos.Player2Hand),
                          (matchBoard.p1Deck, BoardPos.Player1Deck), (matchBoard.p2Deck, BoardPos.Player2Deck),
                          (matchBoard.p1Prize, BoardPos.Player1Prize), (matchBoard.p2Prize, BoardPos.Player2Prize),
-                         (matchBoard.p1HiddenPending, BoardPos.Player1HiddenPending), (matchBoard.p2HiddenPending, BoardPos.Player2HiddenPending)
+                         (matchBoard.p1HiddenPending, BoardPos.Player1HiddenPending), (matchBoard.p2HiddenPending, BoardPos.Player2HiddenPending),
+                         (matchBoard.p1Bench, BoardPos.Player1Bench), (matchBoard.p2Bench, BoardPos.Player2Bench)
                      })
             {
-                if (MatchUtils.IsPosPrivateToPlayer(pos, mb.IsPlayer1(playerId)))
+                if (MatchUtils.IsPosPrivateToPlayer(pos, isPlayer1) || (inSetup && MatchUtils.IsPlayer1Pos(pos) != isPlayer1))
                 {
                     matchBoard.PrivatizeNonRevealedEntitiesAndSetBoardPositions(cards, pos);
                 }
+            }
+            if (inSetup && isPlayer1)
+            {
+                matchBoard.PrivatizeNonRevealedEntityAndSetBoardPositions(ref matchBoard.p2Active, BoardPos.Player2Active);
+            }
+            else if (inSetup)
+            {
+                matchBoard.PrivatizeNonRevealedEntityAndSetBoardPositions(ref matchBoard.p1Active, BoardPos.Player1Active);
             }
             matchBoard.RebuildEntityList();
             messageIndex = index;

@@ -495,6 +495,7 @@ namespace MatchLogic
             queueVFXTriggers = true;
             checkUpAbilityCards.Clear();
             inputCounter = 0;
+            previousSeedPos = 0;
 
             p1MatchTimeRemaining = 1200f;
             p2MatchTimeRemaining = 1200f;

@@ -46,5 +46,26 @@ namespace MatchLogic.Tests
             Assert.False(results.objectsAreEqual);
             Assert.Contains("Field - p1Hand not equal", results.logger.GetRawText(LogCacheLevel.Diag));
         }
+
+        [Fact]
+        public void EqualsTestTellsTwoDifferentStringsApart()
+        {
+            MatchBoard board = Match.Started(3).workingBoard;
+            MatchBoard other = BlobCopy(board);
+            string source = other.p2Active.cardSourceID;
+            other.p2Active.cardSourceID = "ML-006";
+
+            var results = new AbstractTestResults();
+            Assert.False(AbstractTesting.EqualsTest((object)board, other, results));
+            Assert.Contains($"Value - System.String - {source} != ML-006", results.logger.GetRawText(LogCacheLevel.Diag));
+        }
+
+        [Fact]
+        public void ALiveBoardEqualsItsBlobCopyWhoseNullFieldsStayNull()
+        {
+            MatchBoard board = Match.Started(3).workingBoard;
+            var results = new AbstractTestResults();
+            Assert.True(AbstractTesting.EqualsTest((object)board, BlobCopy(board), results), results.logger.GetRawText(LogCacheLevel.Diag));
+        }
     }
 }

@@ -89,6 +89,24 @@ namespace MatchLogic.Tests
         }
 
         [Fact]
+        public void CatchUpDuringSetupHidesTheOtherPlayersActiveAndBenchUntilSetupIsOver()
+        {
+            var operation = Match.Start(3);
+            Match.ChooseFirst(operation);
+            string bench = Match.Hand(operation, 1).First(c => c.cardSource.cardStage == CardStage.Basic).entityID;
+            Assert.True(Match.Choose(operation, bench));
+            string active = operation.workingBoard.p1Active.entityID;
+            string forOther = JsonConvert.SerializeObject(CatchUp(operation, "p2"), SerializeResolver.settings);
+            Assert.DoesNotContain(active, forOther);
+            Assert.DoesNotContain(bench, forOther);
+
+            while (operation.status == OperationStatus.WaitingForInput) Match.ChooseFirst(operation);
+            var after = CatchUp(operation, "p2").matchBoard;
+            Assert.Equal(active, after.p1Active.entityID);
+            Assert.Equal(bench, after.p1Bench.Single().entityID);
+        }
+
+        [Fact]
         public void ReplayReachesTheSameBoardFromTheRecordedSelectionsAndSeeds()
         {
             var start = Match.Unstarted("replay");
@@ -105,6 +123,25 @@ namespace MatchLogic.Tests
 
             Assert.Equal(OperationStatus.Finished, start.status);
             Assert.Equal(played, start.workingBoard.PrintJson());
+        }
+
+        [Fact]
+        public void ASecondReplayReadsTheRecordedSeedsFromTheStartAgain()
+        {
+            var start = Match.Unstarted("replay-twice");
+            var before = start.workingBoard.CopyMatchBoard();
+            start.QueuePlayerOperation();
+            start.Handle();
+            while (start.status == OperationStatus.WaitingForInput) Match.ChooseFirst(start);
+            string played = start.workingBoard.PrintJson();
+
+            foreach (int replay in new[] { 1, 2 })
+            {
+                start.ResetBoard(before);
+                start.ResetOperation();
+                start.Handle();
+                Assert.Equal(played, start.workingBoard.PrintJson());
+            }
         }
     }
 }
