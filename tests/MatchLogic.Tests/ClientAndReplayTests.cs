@@ -117,29 +117,14 @@ namespace MatchLogic.Tests
             while (start.status == OperationStatus.WaitingForInput) Match.ChooseFirst(start);
             string played = start.workingBoard.PrintJson();
 
-            start.ResetBoard(before);
-            start.ResetOperation();
-            start.Handle();
-
-            Assert.Equal(OperationStatus.Finished, start.status);
-            Assert.Equal(played, start.workingBoard.PrintJson());
-        }
-
-        [Fact]
-        public void ASecondReplayReadsTheRecordedSeedsFromTheStartAgain()
-        {
-            var start = Match.Unstarted("replay-twice");
-            var before = start.workingBoard.CopyMatchBoard();
-            start.QueuePlayerOperation();
-            start.Handle();
-            while (start.status == OperationStatus.WaitingForInput) Match.ChooseFirst(start);
-            string played = start.workingBoard.PrintJson();
-
+            // Each replay of the same operation reads the recorded seeds from the start.
             foreach (int replay in new[] { 1, 2 })
             {
                 start.ResetBoard(before);
                 start.ResetOperation();
                 start.Handle();
+
+                Assert.Equal(OperationStatus.Finished, start.status);
                 Assert.Equal(played, start.workingBoard.PrintJson());
             }
         }
