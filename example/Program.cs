@@ -9,6 +9,7 @@ using System.Text;
 using MatchLogic.source.MatchLogic.MatchData;
 using MatchLogic.Utils;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace MatchLogic.Example
 {
@@ -109,18 +110,29 @@ namespace MatchLogic.Example
                 if (string.IsNullOrWhiteSpace(line)) continue;
                 try
                 {
-                    if (operation.status == OperationStatus.WaitingForInput)
-                    {
-                        var answer = JsonConvert.DeserializeObject<PlayerSelection>(line, DeserializeResolver.settings);
-                        if (!Answer(operation, answer)) Console.WriteLine("refused: the answer breaks the selection's limits");
-                    }
-                    else
+                    // A line with an operationType is a move even while a choice is pending (a
+                    // concede, a timeout); the rules decide whether it is taken.
+                    if (JObject.Parse(line).ContainsKey("operationType"))
                     {
                         var move = JsonConvert.DeserializeObject<PlayerOperation>(line, DeserializeResolver.settings);
-                        var next = Play(operation, move);
-                        if (next == operation) Console.WriteLine("refused: the move is against the rules");
-                        else { operation = next; sent[0] = 0; }
+                        try
+                        {
+                            var next = Play(operation, move);
+                            if (next == operation) Console.WriteLine("refused: the move is against the rules");
+                            else { operation = next; sent[0] = 0; }
+                        }
+                        catch (Exception e)
+                        {
+                            // Play works on a copy, so the previous operation stays the state of the match.
+                            Console.WriteLine($"refused: the move threw {e.GetType().Name}: {e.Message}");
+                        }
                     }
+                    else if (operation.status == OperationStatus.WaitingForInput &&
+                             JsonConvert.DeserializeObject<PlayerSelection>(line, DeserializeResolver.settings) is { variableSelection: not null } answer)
+                    {
+                        if (!Answer(operation, answer)) Console.WriteLine("refused: the answer breaks the selection's limits");
+                    }
+                    else Console.WriteLine("refused: neither a move nor an answer to the pending selection");
                 }
                 catch (JsonException e)
                 {

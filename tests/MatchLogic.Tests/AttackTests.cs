@@ -122,6 +122,22 @@ namespace MatchLogic.Tests
         }
 
         [Fact]
+        public void RetreatEndsTheSpecialConditionsOfTheCreatureThatLeavesTheActiveSpot()
+        {
+            var op = SecondRound(bench: true);
+            Match.Coins(op, true, false);
+            op = Use(Attach(op, 1), 1, "ML-001-atk2");
+            var mossling = Active(op, 2).entityID;
+            Assert.True(Active(op, 2).HasSpecialConditionEffect(Tag.Burn));
+
+            op = Match.Play(op, OperationType.Retreat, 2);
+            Match.ChooseFirst(op);
+            Match.ChooseFirst(op);
+            Assert.Equal(mossling, op.workingBoard.p2Bench.Single().entityID);
+            Assert.False(op.workingBoard.p2Bench.Single().HasSpecialConditionEffect(Tag.Burn));
+        }
+
+        [Fact]
         public void KnockedOutCreatureIsDiscardedWithItsEnergyTheAttackerTakesAPrizeAndTheOwnerPromotes()
         {
             var op = SingeTwice(SecondRound(bench: true));
@@ -147,14 +163,14 @@ namespace MatchLogic.Tests
             var lastPrize = SecondRound(bench: true);
             lastPrize.workingBoard.p1Prize.RemoveRange(0, 5);
             lastPrize = SingeTwice(lastPrize);
-            Match.ChooseFirst(lastPrize);
-            Match.ChooseFirst(lastPrize);
+            Match.ChooseFirst(lastPrize); // the last prize; player 2 is not asked to promote
             var deckOut = SecondRound();
             deckOut.workingBoard.p2Deck.Clear();
             deckOut = End(deckOut, 1);
 
             foreach (var op in new[] { noCreature, lastPrize, deckOut })
             {
+                Assert.Equal(OperationStatus.Finished, op.status);
                 Assert.True(op.workingBoard.isGameOver);
                 Assert.Equal(1, Match.Player(op, 1).GetMetaData<int>(MetaDataKey.PlayerWinConditions));
                 Assert.Equal(0, Match.Player(op, 2).GetMetaData<int>(MetaDataKey.PlayerWinConditions));
