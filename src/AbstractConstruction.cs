@@ -135,10 +135,10 @@ namespace MatchLogic
             else if (baseObject is Tuple<string, string> tuple)
             {
                 AbstractBlob Item1 = ConvertToBlob(tuple.Item1,
-                    "Tuple " + tuple.Item1.GetType()
+                    "Tuple " + typeof(string)
                         .Name + " Item1");
                 AbstractBlob Item2 = ConvertToBlob(tuple.Item2,
-                    "Tuple " + tuple.Item2.GetType()
+                    "Tuple " + typeof(string)
                         .Name + " Item2");
                 returnBlob.data_Fields.Add(Item1);
                 returnBlob.data_Fields.Add(Item2);
