@@ -8,9 +8,9 @@ namespace MatchLogic
     [System.Serializable]
     public class ActionDataNumber : NumberVariable
     {
-        [JsonProperty][DefaultValue(ActionField.ExtraEnergyCount)] public ActionField actionField;
+        [JsonProperty][DefaultValue(ActionField.ExtraEnergyCount)] public ActionField actionField = ActionField.ExtraEnergyCount;
         [JsonProperty][DefaultValue(true)] public bool currentOperationAction = true;
-        [JsonProperty][DefaultValue(EnergyType.Colorless)] public EnergyType energyTypeFilter;
+        [JsonProperty][DefaultValue(EnergyType.Colorless)] public EnergyType energyTypeFilter = EnergyType.Colorless;
 
         public enum ActionField
         {
