@@ -154,8 +154,8 @@ namespace MatchLogic {
                             return "";
                         }
                         
-                        MatchAction currentOperationAction = MatchUtils.GetCurrentOperationAction(stateInformation);
-                        ActionSelection selection = new ActionSelection(energyFillDisplayMode, selfMeetsEnergyReqs, currentOperationAction.actionGuid, possibleActions, matchActions, variableSelectionSettings, selfEntity, stateInformation);
+                        MatchAction currentOperationAction = stateInformation.triggerEvent == null ? null : MatchUtils.GetCurrentOperationAction(stateInformation);
+                        ActionSelection selection = new ActionSelection(energyFillDisplayMode, selfMeetsEnergyReqs, currentOperationAction?.actionGuid, possibleActions, matchActions, variableSelectionSettings, selfEntity, stateInformation);
 
                         // When input is blocked for the selecting player, nothing is queued.
                         if (stateInformation.PlayerInputIsBlocked(selection.forPlayer1)) {
@@ -195,7 +195,7 @@ namespace MatchLogic {
                         // The cost is taken from the trigger entity for every action, not from the
                         // entity each action came from. It adds nothing when the trigger entity is
                         // not a card.
-                        if (stateInformation.triggerEvent.triggerEntity is CardEntity card) {
+                        if (stateInformation.triggerEvent?.triggerEntity is CardEntity card) {
                             if (actionData.Item2 is CardAction cardAction) {
                                 strVal += card.GetEnergyCost(stateInformation, cardAction, null);
                             }
