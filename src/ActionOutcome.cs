@@ -509,7 +509,7 @@ namespace MatchLogic
                         "",
                         curOutcome.matchAction,
                         curOutcome.selfCard, 
-                        trueOutcome.stateInformation, 
+                        curOutcome.stateInformation, 
                         curOutcome.stateInformation.matchOperation.GetCurrentAction().actionProcessID,
                         curOutcome.stateInformation.matchOperation.GetCurrentAction().GetCurrentSubActionProcessID());
                     curOutcome.stateInformation.matchOperation.AddModification(outcomeFlippedMod);
