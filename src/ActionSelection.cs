@@ -104,9 +104,17 @@ using Newtonsoft.Json;
 
 		public override void AISelection(MatchBoard board)
 		{
-			// Upper bound is exclusive, so the index is in 0..Count-1; with no options it is 0,
-			// which fails Validate.
-			int selection = new Random().Next(0, options.Count);
+			// Only selectable options are chosen when any exist. Otherwise the index is in
+			// 0..Count-1 (upper bound is exclusive); with no options it is 0, which fails Validate.
+			List<int> selectableIndices = new List<int>();
+			for (int i = 0; i < options.Count; i++)
+			{
+				if (options[i].isSelectable)
+					selectableIndices.Add(i);
+			}
+			int selection = selectableIndices.Count > 0
+				? selectableIndices[new Random().Next(0, selectableIndices.Count)]
+				: new Random().Next(0, options.Count);
 			selectedIndex = selection;
 		}
 		
