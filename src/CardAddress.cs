@@ -118,8 +118,12 @@ namespace MatchLogic
         {
             unchecked
             {
-                var hashCode = entityID != null ? entityID.GetHashCode() : 0;
-                hashCode = (hashCode * 397) ^ (int) pos;
+                if (entityID == null || !entityID.StartsWith("PRIVATE"))
+                {
+                    return entityID != null ? entityID.GetHashCode() : 0;
+                }
+
+                var hashCode = (int) pos;
                 hashCode = (hashCode * 397) ^ index;
                 hashCode = (hashCode * 397) ^ (parentEntityID != null ? parentEntityID.GetHashCode() : 0);
                 return hashCode;
