@@ -92,7 +92,7 @@ namespace MatchLogic
         public DateTime CardDataReleaseDate
         {
             get => ParseBuildDate(CardCache.buildDate);
-            set => CardCache.buildDate = value.ToString(CardDataReleaseDateFormatString);
+            set => CardCache.buildDate = value.ToString(CardDataReleaseDateFormatString, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
