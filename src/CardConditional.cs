@@ -192,8 +192,7 @@ namespace MatchLogic
 					throw new ArgumentOutOfRangeException(nameof(conditionalType), "Unhandled Conditional of type: " + conditionalType);
 			}
 
-			// Helpers return the plain answer and the flip happens here, except RetreatMet, which
-			// already applies conditionalResult itself.
+			// Helpers return the plain answer and the flip happens here.
 			if (conditionalResult == ConditionalResult.TRUE)
 			{
 				return new CardConditionalValue(returnValue, comparisonEntities, entityGrouping, comparisonFilters, usePreviousStoredGroupFilters);
@@ -300,17 +299,19 @@ namespace MatchLogic
 			// energy count, e.g. three closing braces meet a retreat cost of 3.
 			int totalEnergy = comparisonEntity.GetTotalEnergy(stateInformation).ToCharArray().Count(c => c == '}'); //can be just # of }
 			
-			// This applies conditionalResult here and the caller flips it again, so the inversion
-			// is applied twice for this type.
+			// The plain answer is returned; the caller applies conditionalResult.
 			if (totalEnergy >= comparisonEntity.GetRetreatCost(stateInformation))
-				return conditionalResult == ConditionalResult.TRUE; //if reverse logic is true (flip if false) then return true. Else return false
+				return true;
 			else //not met
-				return conditionalResult == ConditionalResult.FALSE; //if reverse logic is false (flip if true) then return false. Else return true
+				return false;
 		}
 
 		private bool HasEnergyString(List<MatchEntity> comparisonEntities, MatchEntity selfEntity, StateInformation stateInformation)
 		{
 			CardEntity comparisonEntity = comparisonEntities[0] as CardEntity;
+
+			if (comparisonEntity == null)
+				return false;
 
 			// An attached card is resolved to its parent so the energy checked is the one on the
 			// card it is attached to; this recurses until a card with no parent is reached.
