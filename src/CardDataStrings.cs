@@ -125,9 +125,11 @@ namespace MatchLogic {
                             }
                             break;
                         case CardField.EvolvedFrom:
-                            // Reads the first attachedDaldedor entry, so the card must have at
-                            // least one.
-                            tempStr.Append(card.attachedDaldedor[0].cardName);
+                            // Reads the first attachedDaldedor entry; a card with none adds
+                            // nothing.
+                            if (card.attachedDaldedor.Count > 0) {
+                                tempStr.Append(card.attachedDaldedor[0].cardName);
+                            }
                             break;
                         case CardField.EvolvedFromThisTurn:
                             tempStr.Append(card.GetMetaData<string>(MetaDataKey.CardEvolveThisTurn));
