@@ -468,7 +468,8 @@ namespace MatchLogic
 				foreach (var appliedStatusEffect in modifyCoinFlipStatusEffects)
 				{
 					if (!ModifyCoinFlipStatusEffectIsValid(appliedStatusEffect, selfEntity, stateInformation) ||
-					    flipState.FlipModificationsUsed.Contains(appliedStatusEffect))
+					    flipState.FlipModificationsUsed.Contains(appliedStatusEffect) ||
+					    queuedUsablePlayerChoiceSkins.Any(queued => queued.Item1 == appliedStatusEffect))
 					{
 						continue;
 					}
