@@ -475,6 +475,10 @@ namespace MatchLogic
                 var damageTargets = new List<DamageSelectionTo>(toDamageSelections);
                 int newDamage = maxMovableDamageTotal;
                 int maxSendScalar = maxSendDamageSingle;
+                if (maxSendScalar == ALL)
+                {
+                    maxSendScalar = maxMovableDamageTotal;
+                }
                 int minSendScalar = minSendDamageSingle;
 
                 int maxSources = maxSourceSelectionCount;
@@ -509,6 +513,11 @@ namespace MatchLogic
                             // example, min(4, 2, 5) = 2.
                             int actualDamage = Math.Min(Math.Min(sourceCard.damageCounters, maxSendScalar), newDamage);
                             damageSelectionTarget.newDamageCounters += actualDamage;
+                            var damageSelectionSource = finalDamageSelections.FirstOrDefault(x => x.entityID == sourceCard.entityID);
+                            if (damageSelectionSource != null)
+                            {
+                                damageSelectionSource.newDamageCounters -= actualDamage;
+                            }
                             newDamage -= actualDamage;
 
                             damageTargets.RemoveAt(randomTargetPosition);
