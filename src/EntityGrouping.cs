@@ -434,9 +434,9 @@ namespace MatchLogic
                     case GroupPosition.Random:
                         // The seed comes from the match, so the same state picks the same window
                         // on every evaluation. Next's upper bound is exclusive, so with 7 entries
-                        // and a size of 3 the window starts at 0, 1, 2 or 3.
+                        // and a size of 3 the window starts at 0, 1, 2, 3 or 4.
                         Random randomNumber = new Random(stateInformation.matchOperation.GetRandomSeed());
-                        foundEntries = foundEntries.GetRange(randomNumber.Next(0, foundEntries.Count - requiredAmount), requiredAmount);
+                        foundEntries = foundEntries.GetRange(randomNumber.Next(0, foundEntries.Count - requiredAmount + 1), requiredAmount);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(groupingPosition), "Unhandled GroupingPosition: " + groupingPosition.ToString());
