@@ -22,7 +22,7 @@ namespace MatchLogic
         /// attribute.
         /// </summary>
         [JsonProperty, DefaultValue(EntityCategory.OperationPlayer)]
-        public EntityCategory category;
+        public EntityCategory category = EntityCategory.OperationPlayer;
         [JsonProperty] public bool includeAttached;
         [JsonProperty] public bool includeAttachedOnParent;
         [JsonProperty] public bool includeOnlyParents;
