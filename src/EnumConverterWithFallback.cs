@@ -18,13 +18,14 @@ namespace MatchLogic
         {
             // The name check is case-sensitive, so "none" for a member named None takes the
             // fallback path.
-            if (reader.TokenType == JsonToken.String && !Enum.IsDefined(objectType, reader.Value.ToString()))
+            var enumType = Nullable.GetUnderlyingType(objectType) ?? objectType;
+            if (reader.TokenType == JsonToken.String && !Enum.IsDefined(enumType, reader.Value.ToString()))
             {
-                return this.FallbackEnum(objectType, existingValue);
+                return this.FallbackEnum(enumType, existingValue);
             }
-            else if (reader.TokenType == JsonToken.Integer && !Enum.IsDefined(objectType, Convert.ToInt32(reader.Value)))
+            else if (reader.TokenType == JsonToken.Integer && !Enum.IsDefined(enumType, Convert.ToInt32(reader.Value)))
             {
-                return this.FallbackEnum(objectType, existingValue);
+                return this.FallbackEnum(enumType, existingValue);
             }
 
             return base.ReadJson(reader, objectType, existingValue, serializer);
