@@ -66,13 +66,13 @@ namespace MatchLogic {
                         return false;
                     }) as CoinFlipModification;
                 } else {
-                    // Sums over all final flips of the current action; unlike the latest-only path
-                    // this dereferences parentAction without a null check.
+                    // Sums over all final flips of the current action; like the latest-only path
+                    // the parent action's type is NONE when there is no parent.
                     var actionId = currentAction.actionProcessID;
                     var headsCount = 0;
                     foreach (var modification in actionModifications) {
                         if (modification is CoinFlipModification cfMod && modification.actionProcessID == actionId) {
-                            if (requiredActionType == ActionType.NONE || requiredActionType == currentAction.parentAction.actionType) {
+                            if (requiredActionType == ActionType.NONE || requiredActionType == (currentAction.parentAction?.actionType ?? ActionType.NONE)) {
                                 if (cfMod.isFinal && IsCoinFlipModFlippedBySelf(selfEntity, modification)) {
                                     // Tails are derived as flips minus heads: 5 flips with 2 heads
                                     // gives 3 tails.
