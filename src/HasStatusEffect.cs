@@ -96,8 +96,8 @@ namespace MatchLogic
 							var currentStatusEffects = entity.GetStatusEffectsOriginatingFromEntity(stateInformation);
 							foreach (AppliedStatusEffect statusEffect in currentStatusEffects)
 							{
-								if ((statusEffect.statusEffect.GetType() == StatusEffect.GetTypeFromKey(statusEffectClass) &&
-								   statusEffect.statusEffect.GetEffectEnumValue() == effectEnumValue) || effectEnumValue == 0)
+								if (statusEffect.statusEffect.GetType() == StatusEffect.GetTypeFromKey(statusEffectClass) &&
+								   (statusEffect.statusEffect.GetEffectEnumValue() == effectEnumValue || effectEnumValue == 0))
 								{
 									foundEffect = true;
 									break;
