@@ -20,7 +20,7 @@ namespace MatchLogic
 
         [JsonProperty]
         [DefaultValue(EffectTag.KOCountdown)]
-        public EffectTag effectTag;
+        public EffectTag effectTag = EffectTag.KOCountdown;
 
         [JsonProperty]
         public NumberVariableTotal countdownAmt = new NumberVariableTotal();
