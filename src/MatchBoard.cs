@@ -1769,7 +1769,7 @@ namespace MatchLogic
                     {
                         //Did Block statusEffect Block the status effect we are checking for the block?
                         if (blockStatusEffects.BlockedApplicationType != StatusEffectApplicationType.NONE &&
-                            MatchUtils.DoesStatusEffectApplicationTypeMatch(blockStatusEffects.BlockedApplicationType, blockingAppliedEffect.statusEffect.statusEffectApplicationType))
+                            MatchUtils.DoesStatusEffectApplicationTypeMatch(blockStatusEffects.BlockedApplicationType, appliedStatusEffect.statusEffect.statusEffectApplicationType))
                         {
                             //Does blocking statusEffect have conditions affect if it Blocks:
                             //   When playing a card onto the active Pokémon, prevent all effects of attacks, including damage, done to this Pokémon by your opponent’s Daldedor.
