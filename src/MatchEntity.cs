@@ -296,12 +296,12 @@ namespace MatchLogic
             int intMetaData = 0;
             if (entityMetaData.TryGetValue(metaDataKey, out var metaDataList))
             {
-                int lastTurn = -1;
+                int lastTurn = int.MinValue;
                 for (int i = metaDataList.Count - 1; i >= 0; i--)
                 {
                     var entry = metaDataList[i];
-                    // The first entry compares against -1, so an entry stamped -1 ends the walk
-                    // before it is read.
+                    // The first entry compares against int.MinValue, so it is always read, also
+                    // when stamped -1.
                     if (onlyGetLatest && entry.turnApplied <= lastTurn ||
                         turnAppliedThreshold != -1 && entry.turnApplied < turnAppliedThreshold)
                     {
@@ -332,7 +332,7 @@ namespace MatchLogic
             {
                 var metaData = entityMetaData[metaDataKey];
 
-                int lastTurn = -1;
+                int lastTurn = int.MinValue;
                 for (int i = metaData.Count - 1; i >= 0; i--)
                 {
                     var entry = metaData[i];
@@ -657,12 +657,13 @@ namespace MatchLogic
                 var anEffect = filteredList[i];
                 if (anEffect.statusEffect.SatisfiesAffectConditions(this, stateInformation) == false)
                 {
+                    stateInformation.runningEffectChecks.Remove(anEffect);
                     filteredList.Remove(anEffect);
                 }
             }
 
-            // Only effects that survived are released here. Effects dropped above by their
-            // conditions stay in runningEffectChecks.
+            // Effects that survived are released here. Effects dropped above by their
+            // conditions were released when dropped.
             foreach (AppliedStatusEffect appliedEffect in filteredList)
             {
                 stateInformation.runningEffectChecks.Remove(appliedEffect);
