@@ -854,7 +854,7 @@ namespace MatchLogic
                 PelnetorServiceLogger.Log("\nHandle queued operation actions:" + operationActionQueue.Count.ToString(), PelnetorServiceLogger.LogLevel.LOG);
 
                 // Sequentially Process all operations from the queue in order
-                while (operationActionQueue.Count > 0)
+                while (operationActionQueue.Count > 0 && numActionsProcessedThisOperation < MaximumActionsPerOperation)
                 {
                     // Called for its side effect of advancing the board's action counter; the
                     // count it returns is ignored.
