@@ -19,11 +19,11 @@ namespace MatchLogic {
         public override string GetValue(MatchEntity selfEntity, StateInformation stateInformation) {
             string strVal = "";
             foreach (MatchEntity matchEntity in entityGrouping.GetEntities(selfEntity, stateInformation)) {
-                if (!string.IsNullOrEmpty(strVal)) {
+                string metaData = matchEntity.GetMetaData<string>(metaDataKey);
+                if (!string.IsNullOrEmpty(strVal) && !string.IsNullOrEmpty(metaData)) {
                     strVal += ";";
                 }
 
-                string metaData = matchEntity.GetMetaData<string>(metaDataKey);
                 if (!string.IsNullOrEmpty(metaData)) {
                     // Values already wrapped are kept as they are, so "[x]" does not become
                     // "[[x]]".
