@@ -282,10 +282,7 @@ namespace MatchLogic
 
             // With a pre-move shuffle the source has already been shuffled, so only the post-move
             // shuffles run here.
-            if (!shuffleBeforeMove)
-            {
-                HandleShuffle(copyOfEntitiesToMove, fromBoardPos, toBoardPos, actionProcessID, subActionProcessID, parentAction, selfEntity, stateInformation);
-            }
+            HandleShuffle(copyOfEntitiesToMove, fromBoardPos, toBoardPos, actionProcessID, subActionProcessID, parentAction, selfEntity, stateInformation);
         }
 
         /// <summary>
@@ -412,7 +409,7 @@ namespace MatchLogic
 
         private void HandleShuffle(List<MatchEntity> copyOfFromEntities, BoardPos fromLocation, BoardPos toBoardPos, string actionProcessID, string subActionProcessID, MatchAction parentAction, MatchEntity selfEntity, StateInformation stateInformation)
         {
-            if (shuffleFromLocation && from.WasAPartialSelection(stateInformation))
+            if (!shuffleBeforeMove && shuffleFromLocation && from.WasAPartialSelection(stateInformation))
             {
                 ShuffleFromLocationThatWasAPartialSelection(fromLocation, actionProcessID, subActionProcessID,
                     parentAction, selfEntity, stateInformation);
@@ -439,9 +436,10 @@ namespace MatchLogic
                 foreach (var statusEffect in statusEffects)
                 {
                     var modifyMovementStatusEffect = statusEffect.statusEffect as ModifyMovement;
-                    // Only prize cards are redirected. Two effects with the same destination would
-                    // throw on Add.
-                    if (modifyMovementStatusEffect != null && modifyMovementStatusEffect.effectTag == ModifyMovement.EffectTag.PrizeMoveToLocation && entityToMove.currentPos.IsPrize())
+                    // Only prize cards are redirected. Of several effects with the same destination,
+                    // the first is kept.
+                    if (modifyMovementStatusEffect != null && modifyMovementStatusEffect.effectTag == ModifyMovement.EffectTag.PrizeMoveToLocation && entityToMove.currentPos.IsPrize()
+                        && !typedAppliedStatusEffects.ContainsKey(modifyMovementStatusEffect.moveToPos))
                     {
                         typedAppliedStatusEffects.Add(modifyMovementStatusEffect.moveToPos, TypedAppliedStatusEffect<ModifyMovement>.GetInstance(statusEffect, modifyMovementStatusEffect));
                     }
