@@ -160,6 +160,17 @@ namespace MatchLogic
                         transferQuantity /= 10;
                     }
 
+                    var toCard = toEntities[0] as CardEntity;
+                    if (toCard == null)
+                    {
+                        return false;
+                    }
+                    // Can't transfer to a card no longer in play
+                    if (toCard.IsOutOfPlay())
+                    {
+                        return false;
+                    }
+
                     var transfer = new MoveDCModification(parentAction, selfEntity, actionProcessID, subactionProcessID, true);
                     var toMove = 0;
                     // The loop casts every source to CardEntity, so a non-card in the group throws
@@ -187,8 +198,8 @@ namespace MatchLogic
                                 stateInformation.matchOperation.AddModification(blockedUIEffect);
                             }
 
-                            // Sources are debited before the target is checked, so an invalid or
-                            // out-of-play target still leaves the sources reduced.
+                            // Sources are debited before the target's block is checked, so a
+                            // blocked target still leaves the sources reduced.
                             transfer.AddModifiedCard(from, stateInformation, from.damageCounters, from.damageCounters - counters, false);
                             from.ModifyDamageCounters(-(counters));
                             toMove += counters;
@@ -198,17 +209,6 @@ namespace MatchLogic
                     // With nothing collected, no modification is added for the debited sources
                     // either.
                     if (toMove == 0)
-                    {
-                        return false;
-                    }
-
-                    var toCard = toEntities[0] as CardEntity;
-                    if (toCard == null)
-                    {
-                        return false;
-                    }
-                    // Can't transfer to a card no longer in play
-                    if (toCard.IsOutOfPlay())
                     {
                         return false;
                     }
@@ -302,15 +302,15 @@ namespace MatchLogic
                         var move = new MoveDCModification(parentAction, selfEntity, actionProcessID, subactionProcessID, true);
                         {
                             var toMove = 0;
+                            var originalCounters = new List<Tuple<CardEntity, int>>();
                             foreach (CardEntity from in fromEntities)
                             {
                                 if (!from.IsOutOfPlay())
                                 {
                                     //-1 represents all damage counters. Otherwise only transfer as much as it will go
                                     var counters = moveQuantity;
-                                    // Unlike transfer, the amount is not clamped to the source's
-                                    // counters, so a source can be reduced below what it holds.
-                                    if (moveQuantity == -1)
+                                    // Clamped to what the source holds, as in transfer.
+                                    if (moveQuantity == -1 || moveQuantity > from.damageCounters)
                                     {
                                         counters = from.damageCounters;
                                     }
@@ -325,6 +325,7 @@ namespace MatchLogic
                                         stateInformation.matchOperation.AddModification(blockedUIEffect);
                                     }
 
+                                    originalCounters.Add(Tuple.Create(from, from.damageCounters));
                                     move.AddModifiedCard(from, stateInformation, from.damageCounters, from.damageCounters - counters, false);
                                     from.ModifyDamageCounters(-(counters));
                                     toMove += counters;
@@ -345,10 +346,14 @@ namespace MatchLogic
 
                                     var toIsBlocked = MatchUtils.IsSubActionBlocked(to, new SubActionDataObject { SubActionType = GetSubActionType() }, parentAction, false, stateInformation);
                                     // Checked after the block test because that test can request
-                                    // input; earlier targets in this loop are already modified
-                                    // when this returns.
+                                    // input; changes made so far in this run are undone before
+                                    // this returns.
                                     if (stateInformation.matchOperation.status == OperationStatus.WaitingForInput)
                                     {
+                                        for (var i = originalCounters.Count - 1; i >= 0; i--)
+                                        {
+                                            originalCounters[i].Item1.SetDamageCounters(originalCounters[i].Item2);
+                                        }
                                         return false;
                                     }
 
@@ -363,6 +368,7 @@ namespace MatchLogic
 
                                     // The last flag is true only when there were no sources,
                                     // marking counters as placed rather than moved.
+                                    originalCounters.Add(Tuple.Create(to, to.damageCounters));
                                     move.AddModifiedCard(to, stateInformation, to.damageCounters, to.damageCounters + counters, fromEntities.Count == 0);
                                     to.ModifyDamageCounters(counters);
                                     toMove += counters;
