@@ -62,6 +62,8 @@ namespace MatchLogic
                     anyMeetsResult = true;
                     break;
                 }
+                // In all mode the result follows the last checked action.
+                if (!_meetsAny) anyMeetsResult = canUse;
                 // In all mode the first unusable action stops the loop; anyMeetsResult stays false
                 // here.
                 if (!canUse && !_meetsAny)
@@ -78,7 +80,7 @@ namespace MatchLogic
                 _stateInformation.triggerEvent.triggerActionID = restoreTriggerActionID;
             }
 
-            // In all mode this is still false even when every action passed, and an empty match
+            // In all mode this is true only when every action passed, and an empty match
             // set gives false in both modes.
             return anyMeetsResult;
         }
