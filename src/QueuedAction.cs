@@ -111,7 +111,7 @@ namespace MatchLogic
     {
         #region Data
         [JsonProperty] public readonly string actionProcessID;
-        [JsonIgnore] public string actionReferenceId => matchAction.actionGuid;
+        [JsonIgnore] public string actionReferenceId => matchAction?.actionGuid;
 
         [JsonProperty] public bool isFromPlayer1 { get; private set; }
 
