@@ -56,6 +56,7 @@ namespace MatchLogic
             var actionProcessID = stateInformation.matchOperation.GetCurrentAction().actionProcessID;
             var subactionProcessID = stateInformation.matchOperation.GetCurrentAction().GetCurrentSubActionProcessID();
             RemoveStatusEffectModification removeStatusEffectModification = new RemoveStatusEffectModification(parentAction, selfEntity, actionProcessID, subactionProcessID);
+            effectRemoved = false;
 
             foreach (var toEntity in toEntities)
             {
@@ -124,8 +125,8 @@ namespace MatchLogic
 
             stateInformation.matchOperation.AddModification(removeStatusEffectModification);
 
-            // effectRemoved is a field never reset here, so once true it stays true on later runs
-            // of the same instance.
+            // effectRemoved is reset before the loop, so it reflects only removals made on this run
+            // of the instance.
             return effectRemoved;
         }
 
