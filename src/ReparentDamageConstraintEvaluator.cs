@@ -420,9 +420,8 @@ namespace MatchLogic
 
         private bool IsMinReceivedDamageConditionMetForAllCards()
         {
-            // Gated on the total minimum rather than minRecvDamageSingle, so receiver-count rules
-            // go unchecked when no total minimum is set.
-            if (Selection.minMovableDamageTotal <= 0)
+            // Skipped only when no total, per-receiver or receiver-count minimum is set.
+            if (Selection.minMovableDamageTotal <= 0 && Selection.minRecvDamageSingle <= 0 && Selection.minTargetSelectionCount <= 0)
             {
                 return true;
             }
