@@ -151,8 +151,8 @@ namespace MatchLogic
                 return false;
             }
 
-            // if there's more than one target, normal selection should handle it
-            if (toParents.Count > 1 && reparentOptions.Count > 0)
+            // if there isn't exactly one target, normal selection should handle it
+            if (toParents.Count != 1 && reparentOptions.Count > 0)
             {
                 return false;
             }
@@ -204,6 +204,7 @@ namespace MatchLogic
                 if (currentSelections >= maxRecvPerTarget)
                 {
                     nextTargetSelection++;
+                    currentSelections = 0;
                 }
             }
         }
@@ -274,7 +275,7 @@ namespace MatchLogic
                     // Only the first option on the chosen source moves, so at most one card moves
                     // per source.
                     var reparentOption = reparentOptions.FirstOrDefault(x => x.parentEntityID == randomChosenSource);
-                    if (reparentOption != null)
+                    if (reparentOption != null && toParentsCopy.Any(x => x != randomChosenSource))
                     {
                         // filter out the reparenting
                         //  in case a card is reparenting off of one card to another card
