@@ -168,6 +168,7 @@ namespace MatchLogic
             var finalDamagedEntities = new Dictionary<CardEntity, Damage>();
 
             var influencingFactors = new List<ActionResolutionInfluencingFactorBase>();
+            var resolvedThisRun = new List<ApplyDamageModification>();
             foreach (var activeMod in applyDamageModificationsToResolve)
             {
                 // This means it was resolved
@@ -186,6 +187,7 @@ namespace MatchLogic
                     // Marked before the outcome is known. This is undone further down if input is
                     // needed.
                     activeMod.wasResolved = true;
+                    resolvedThisRun.Add(activeMod);
                     // Walks the deltas backwards, so the base damage and apply flags for a card
                     // come from the last delta in the list that names it. Earlier deltas only add
                     // to value.
@@ -215,7 +217,7 @@ namespace MatchLogic
             // deltas again, and returning null keeps the caller from adding a result.
             if (stateInformation.matchOperation.status == OperationStatus.WaitingForInput)
             {
-                foreach (var modification in applyDamageModificationsToResolve)
+                foreach (var modification in resolvedThisRun)
                 {
                     if (!modification.isFinal && modification.wasResolved)
                     {
@@ -414,7 +416,7 @@ namespace MatchLogic
             var activeMods = stateInformation.matchOperation.workingBoard.GetActiveStatusEffectsByType(typeof(ModifyWeaknessResistance), parentEntity, stateInformation);
 
             // key: EnergyType, value: effects and their appliedBy matchEntity
-            var ignoreWeaknessEffectsAndTargets = new Dictionary<EnergyType, List<(AppliedStatusEffect, MatchEntity)>>();
+            var outgoingIgnoreWeaknessEffectsAndTargets = new Dictionary<EnergyType, List<(AppliedStatusEffect, MatchEntity)>>();
             var ignoreResistanceEffectsAndTargets = new Dictionary<EnergyType, List<(AppliedStatusEffect, MatchEntity)>>();
 
             foreach (var effect in activeMods)
@@ -434,13 +436,13 @@ namespace MatchLogic
                 {
                     if (modifyWeaknessResistance.effectTag == ModifyWeaknessResistance.EffectTag.IgnoreWeaknessType)
                     {
-                        if (!ignoreWeaknessEffectsAndTargets.ContainsKey(energyType))
+                        if (!outgoingIgnoreWeaknessEffectsAndTargets.ContainsKey(energyType))
                         {
-                            ignoreWeaknessEffectsAndTargets[energyType] = new List<(AppliedStatusEffect, MatchEntity)>();
+                            outgoingIgnoreWeaknessEffectsAndTargets[energyType] = new List<(AppliedStatusEffect, MatchEntity)>();
                         }
 
                         // (AppliedStatusEffect, MatchEntity) param for GetInstance function
-                        ignoreWeaknessEffectsAndTargets[energyType].Add((effect, parentEntity));
+                        outgoingIgnoreWeaknessEffectsAndTargets[energyType].Add((effect, parentEntity));
                     }
 
                     if (modifyWeaknessResistance.effectTag == ModifyWeaknessResistance.EffectTag.IgnoreResistanceType)
@@ -456,12 +458,13 @@ namespace MatchLogic
                 }
             }
 
-            // The ignore dictionaries are shared across targets. An entry added by one target's
+            // The ignore resistance dictionary is shared across targets. An entry added by one target's
             // incoming effect stays in place for the targets handled after it.
             var entities = finalDamagedEntities.Keys;
             // Check for status effects given by the entities we are hitting being hit
             foreach (var entity in entities)
             {
+                var ignoreWeaknessEffectsAndTargets = outgoingIgnoreWeaknessEffectsAndTargets.ToDictionary(p => p.Key, p => new List<(AppliedStatusEffect, MatchEntity)>(p.Value));
                 // Check if entity has any effects which ignores its targets' resistance
                 var responseAffectedEffects = stateInformation.matchOperation.workingBoard.GetActiveStatusEffectsByType(typeof(ModifyWeaknessResistance), entity, stateInformation);
                 
