@@ -220,13 +220,13 @@ namespace MatchLogic
                 return;
 			}
 
-			// Replaces the passed-in name with the action flagged on the card, or an empty string
+			// Replaces the passed-in name with the action flagged on the card, or keeps it
 			// when none is flagged or found.
 			var actionKnockOut = knockedOutCard.HasMetaData(MetaDataKey.CardFlagForKnockOut)
                 ? stateInformation.matchOperation.workingBoard.GetActionByGUID(knockedOutCard.GetMetaData<string>(MetaDataKey.CardFlagForKnockOut))
                : null;
 
-			knockoutActionName = actionKnockOut != null ? actionKnockOut.actionName : "";
+			knockoutActionName = actionKnockOut != null ? actionKnockOut.actionName : knockoutActionName;
 
             knockedOutCard.SetMetaData(MetaDataKey.PlayerCardKnockedOutByEffects,
                                        knockedOutBy,
