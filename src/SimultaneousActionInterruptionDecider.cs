@@ -9,7 +9,7 @@ namespace MatchLogic
     public class SimultaneousActionInterruptionDecider : ISimultaneousActionInterruptionDecider
     {
         [JsonProperty]
-        public IEnumerable<ISimultaneousActionInterruptionScenario> InterruptionScenarios { get; }
+        public IEnumerable<ISimultaneousActionInterruptionScenario> InterruptionScenarios { get; private set; }
 
         [JsonConstructor]
         public SimultaneousActionInterruptionDecider(){ }
