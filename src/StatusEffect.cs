@@ -342,6 +342,8 @@ namespace MatchLogic
                     return ((StatusEffectTypes.ModifyPassiveActions.EffectTag) tagValue).ToString();
                 case StatusEffectKey.ModifyPlayerLimits:
                     return ((ModifyPlayerLimits.EffectTag)tagValue).ToString();
+                case StatusEffectKey.ModifyGX:
+                    return ((ModifyGX.EffectTag)tagValue).ToString();
                 case StatusEffectKey.BlockStatusEffects:
                     return ((BlockStatusEffects.EffectTag)tagValue).ToString();
                 case StatusEffectKey.ModifyCoinFlip:
