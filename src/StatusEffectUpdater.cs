@@ -146,9 +146,13 @@ namespace MatchLogic
 							if (EffectTargetsPlayerLocation(PlayerNumber.Player1, effectSourceEntity, effectTargetEntity, entityLocation) ||
 							    EffectTargetsPlayerLocation(PlayerNumber.Player2, effectSourceEntity, effectTargetEntity, entityLocation))
 							{
-								// The effect is added once per matching hand location, so one
-								// effect can appear several times.
-								activeStatusEffects.Add(appliedStatusEffect);
+								// The effect is added at most once, on the first matching hand
+								// location, and only if the duplicate check allows it.
+								if (DuplicateEffectAllowed(appliedStatusEffect, activeStatusEffects))
+								{
+									activeStatusEffects.Add(appliedStatusEffect);
+								}
+								break;
 							}
 						}
 					}
