@@ -420,14 +420,15 @@ namespace MatchLogic
                     typeof(Tuple<,>))
                 {
                     // Only Tuple<string,string> and Tuple<int,int> are written by the builder, so
-                    // the type of the first item decides which one to make.
-                    if (data_Fields[0]
+                    // the type of the first item decides which one to make; a null item, stored
+                    // as a null blob, can only be a string.
+                    if (data_Fields[0] == null || data_Fields[0]
                             .ConvertToObject() is string)
                     {
                         string item1 = data_Fields[0]
-                            .ConvertToObject() as string;
+                            ?.ConvertToObject() as string;
                         string item2 = data_Fields[1]
-                            .ConvertToObject() as string;
+                            ?.ConvertToObject() as string;
                         newObject = Tuple.Create(item1,
                             item2);
                     }
@@ -456,7 +457,7 @@ namespace MatchLogic
                             .ConvertToObject(),
                         typeof(int));
                     ActionDataStrings item3 = data_Fields[2]
-                        .ConvertToObject() as ActionDataStrings;
+                        ?.ConvertToObject() as ActionDataStrings;
                     newObject
                         = Tuple.Create(item1,
                             item2,
