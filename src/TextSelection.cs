@@ -120,10 +120,11 @@ namespace MatchLogic
 
         public override void AISelection(MatchBoard board)
         {                        
-            // Picks uniformly over all options, including any marked "REMOVED_OPTION". With zero
-            // options Next(0, 0) returns 0, which is out of range.
+            // Picks uniformly over the options not marked "REMOVED_OPTION", or over all options
+            // when every one is marked. With zero options Next(0, 0) returns 0, which is out of range.
             var random = new Random();
-            var randomIndex = random.Next(0, options.Count);
+            var keptIndices = Enumerable.Range(0, options.Count).Where(i => options[i] != MatchUtils.REMOVED_OPTION).ToList();
+            var randomIndex = keptIndices.Count > 0 ? keptIndices[random.Next(0, keptIndices.Count)] : random.Next(0, options.Count);
             
             // Check if the options are ["option1_yes", "option2_no"], in which case we always pick the first option.
             // Obviously, this is very much a hack, but I don't see a neat way to do this by overriding the mulligan selection
