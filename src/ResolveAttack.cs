@@ -417,7 +417,7 @@ namespace MatchLogic
 
             // key: EnergyType, value: effects and their appliedBy matchEntity
             var outgoingIgnoreWeaknessEffectsAndTargets = new Dictionary<EnergyType, List<(AppliedStatusEffect, MatchEntity)>>();
-            var ignoreResistanceEffectsAndTargets = new Dictionary<EnergyType, List<(AppliedStatusEffect, MatchEntity)>>();
+            var outgoingIgnoreResistanceEffectsAndTargets = new Dictionary<EnergyType, List<(AppliedStatusEffect, MatchEntity)>>();
 
             foreach (var effect in activeMods)
             {
@@ -447,19 +447,17 @@ namespace MatchLogic
 
                     if (modifyWeaknessResistance.effectTag == ModifyWeaknessResistance.EffectTag.IgnoreResistanceType)
                     {
-                        if (!ignoreResistanceEffectsAndTargets.ContainsKey(energyType))
+                        if (!outgoingIgnoreResistanceEffectsAndTargets.ContainsKey(energyType))
                         {
-                            ignoreResistanceEffectsAndTargets[energyType] = new List<(AppliedStatusEffect, MatchEntity)>();
+                            outgoingIgnoreResistanceEffectsAndTargets[energyType] = new List<(AppliedStatusEffect, MatchEntity)>();
                         }
 
                         // (AppliedStatusEffect, MatchEntity) param for GetInstance function
-                        ignoreResistanceEffectsAndTargets[energyType].Add((effect, parentEntity));
+                        outgoingIgnoreResistanceEffectsAndTargets[energyType].Add((effect, parentEntity));
                     }
                 }
             }
 
-            // The ignore resistance dictionary is shared across targets. An entry added by one target's
-            // incoming effect stays in place for the targets handled after it.
             var entities = finalDamagedEntities.Keys;
             // Check for status effects given by the entities we are hitting being hit
             foreach (var entity in entities)
@@ -569,6 +567,7 @@ namespace MatchLogic
             // Repeat code for resistance
             foreach (var entity in entities)
             {
+                var ignoreResistanceEffectsAndTargets = outgoingIgnoreResistanceEffectsAndTargets.ToDictionary(p => p.Key, p => new List<(AppliedStatusEffect, MatchEntity)>(p.Value));
                 var responseAffectedEffects = stateInformation.matchOperation.workingBoard.GetActiveStatusEffectsByType(typeof(ModifyWeaknessResistance), entity, stateInformation);
 
                 foreach (var effect in responseAffectedEffects)
