@@ -156,6 +156,16 @@ namespace MatchLogic.Tests
         }
 
         [Fact]
+        public void AKnockOutByAnAttackThatAlsoBurnsIsRecordedUnderTheAttacksName()
+        {
+            var op = End(Use(Attach(SecondRound(bench: true), 1), 1, "ML-001-atk1"), 2);
+            string mossling = Active(op, 2).entityID;
+            Match.Coins(op, true);
+            op = Use(Attach(op, 1), 1, "ML-001-atk2");
+            Assert.Equal("Hot Coin", op.workingBoard.GetEntityByID(mossling).GetAllStringMetaData(MetaDataKey.CardKnockedOutByAction).Last());
+        }
+
+        [Fact]
         public void GameEndsWithAWinnerOnTheLastPrizeOnNoCreatureLeftAndOnAnEmptyDeck()
         {
             var noCreature = SingeTwice(SecondRound());
