@@ -77,7 +77,7 @@ namespace MatchLogic
             };
 
             queuedAction = new QueuedAction(
-                (MatchEntity)selfCard,
+                selfCard,
                 matchAction,
                 attackEvent,
                 matchOperation.workingBoard
@@ -118,7 +118,7 @@ namespace MatchLogic
             };
 
             queuedAction = new QueuedAction(
-                (MatchEntity)selfCard,
+                selfCard,
                 matchAction,
                 attackEvent,
                 matchOperation.workingBoard

@@ -52,7 +52,7 @@ namespace MatchLogic
     public void RemoveEntity(string deltaID)
     {
       this.RemoveUpdatedEntity(deltaID);
-      int index = this.activateStatusEffectDeltas.FindIndex((Predicate<ActivateStatusEffectDelta>)(x => x.cardAddress.entityID == deltaID));
+      int index = this.activateStatusEffectDeltas.FindIndex(x => x.cardAddress.entityID == deltaID);
       this.activateStatusEffectDeltas.RemoveAt(index);
     }
 

@@ -93,7 +93,7 @@ namespace MatchLogic
     public override string PrintInheritor(MatchBoard board, bool verbose)
     {
       var stringBuilder = new StringBuilder();
-      stringBuilder.AppendLine(string.Format("IsFinal: {0}", (object)this.isFinal));
+      stringBuilder.AppendLine(string.Format("IsFinal: {0}", this.isFinal));
       if (this.appliedDamageDeltas.Count > 0)
       {
         stringBuilder.AppendLine("AppliedDamageDeltas:");
@@ -136,7 +136,7 @@ namespace MatchLogic
           MatchEntity entityById = board.GetEntityByID(updatedEntity.entityID);
           // An event is raised only for final damage and only when some delta for that card has
           // damageAmount above zero, so a zero-damage hit triggers nothing.
-          if (entityById is CardEntity modifiedCard && this.isFinal && this.appliedDamageDeltas.Any<AppliedDamageDelta>((Func<AppliedDamageDelta, bool>)(damageDelta => damageDelta.cardAddress.entityID == modifiedCard.entityID && damageDelta.damageAmount > 0)))
+          if (entityById is CardEntity modifiedCard && this.isFinal && this.appliedDamageDeltas.Any<AppliedDamageDelta>(damageDelta => damageDelta.cardAddress.entityID == modifiedCard.entityID && damageDelta.damageAmount > 0))
           {
             MatchEvent matchEvent = new MatchEvent(MatchEventType.CardTookDamage, modifiedCard, null, null, BoardPos.NONE, this.actionGUID, this);
             triggeredEvents.Add(matchEvent);
@@ -196,7 +196,7 @@ namespace MatchLogic
           str = "CardName: " + cardEntity.cardName + " (" + cardEntity.cardSourceID + ")\n";
         // Unless verbose, the flags are printed only when true, while damage and final amounts are
         // always printed.
-        return str + (verbose ? "EntityID: " + this.cardAddress.entityID + "\n" : string.Empty) + string.Format("DamageAmount: {0}\n", (object)this.damageAmount) + ((verbose || this.applyWeakness) ? string.Format("ApplyWeakness: {0}\n", (object)this.applyWeakness) : string.Empty) + ((verbose || this.applyResistance) ? string.Format("ApplyResistance: {0}\n", (object)this.applyResistance) : string.Empty) + ((verbose || this.hitWeakness) ? string.Format("HitWeakness: {0}\n", (object)this.hitWeakness) : string.Empty) + ((verbose || this.hitResistance) ? string.Format("HitResistance: {0}\n", (object)this.hitResistance) : string.Empty) + ((verbose || this.applyEffects) ? string.Format("ApplyEffects: {0}\n", (object)this.applyEffects) : string.Empty) + string.Format("FinalDamageAmount: {0}", (object)this.finalDamageAmount);
+        return str + (verbose ? "EntityID: " + this.cardAddress.entityID + "\n" : string.Empty) + string.Format("DamageAmount: {0}\n", this.damageAmount) + ((verbose || this.applyWeakness) ? string.Format("ApplyWeakness: {0}\n", this.applyWeakness) : string.Empty) + ((verbose || this.applyResistance) ? string.Format("ApplyResistance: {0}\n", this.applyResistance) : string.Empty) + ((verbose || this.hitWeakness) ? string.Format("HitWeakness: {0}\n", this.hitWeakness) : string.Empty) + ((verbose || this.hitResistance) ? string.Format("HitResistance: {0}\n", this.hitResistance) : string.Empty) + ((verbose || this.applyEffects) ? string.Format("ApplyEffects: {0}\n", this.applyEffects) : string.Empty) + string.Format("FinalDamageAmount: {0}", this.finalDamageAmount);
       }
     }
   }

@@ -125,7 +125,7 @@ namespace MatchLogic
 
                     // Paralyzed and Poisoned each replace only an earlier copy of themselves, so
                     // the same condition never stacks on one target.
-                    if (statusEffectToApply.statusEffectType == StatusEffectKey.SpecialCondition && (int)statusEffectToApply.GetEffectEnumValue() == (int) SpecialConditionEffect.EffectTag.Paralyze)
+                    if (statusEffectToApply.statusEffectType == StatusEffectKey.SpecialCondition && statusEffectToApply.GetEffectEnumValue() == (int) SpecialConditionEffect.EffectTag.Paralyze)
                     {
                         RemoveStatusEffectModification removeSCModif = new(parentAction, selfEntity, actionProcessId, subActionProcessId);
                         if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionEffect.EffectTag.Paralyze))
@@ -133,7 +133,7 @@ namespace MatchLogic
                         stateInformation.matchOperation.AddModification(removeSCModif);
                     }
 
-                    if (statusEffectToApply.statusEffectType == StatusEffectKey.SpecialCondition && (int)statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionEffect.EffectTag.Poison)
+                    if (statusEffectToApply.statusEffectType == StatusEffectKey.SpecialCondition && statusEffectToApply.GetEffectEnumValue() == (int)SpecialConditionEffect.EffectTag.Poison)
                     {
                         RemoveStatusEffectModification removeSCModif = new(parentAction, selfEntity, actionProcessId, subActionProcessId);
                         if (targetEntity.RemoveStatusEffectByType(typeof(SpecialConditionEffect), (int)SpecialConditionEffect.EffectTag.Poison))

@@ -65,7 +65,7 @@ namespace MatchLogic
     public void RemoveEntity(string deltaID)
     {
       this.RemoveUpdatedEntity(deltaID);
-      int index = this.applyStatusEffectDeltas.FindIndex((Predicate<ApplyStatusEffectDelta>)(x => x.cardAddress.entityID == deltaID));
+      int index = this.applyStatusEffectDeltas.FindIndex(x => x.cardAddress.entityID == deltaID);
       this.applyStatusEffectDeltas.RemoveAt(index);
     }
 
@@ -112,12 +112,12 @@ namespace MatchLogic
     /// </summary>
     public override bool PossibleToCauseKnockoutWithModification()
     {
-      if (this.applyStatusEffectDeltas.Any<ApplyStatusEffectDelta>((Func<ApplyStatusEffectDelta, bool>)(delta => delta.appliedStatusEffect.statusEffect is BlockCardActions)) || this.applyStatusEffectDeltas.Any<ApplyStatusEffectDelta>((Func<ApplyStatusEffectDelta, bool>)(delta =>
+      if (this.applyStatusEffectDeltas.Any<ApplyStatusEffectDelta>(delta => delta.appliedStatusEffect.statusEffect is BlockCardActions) || this.applyStatusEffectDeltas.Any<ApplyStatusEffectDelta>(delta =>
       {
         if (!(delta.appliedStatusEffect.statusEffect is EvolveEffects statusEffect))
           return false;
         return statusEffect.effectTag == EvolveEffects.EffectTag.EvolveCoolDown;
-        })))
+        }))
         return false;
       return true;
     }
@@ -157,7 +157,7 @@ namespace MatchLogic
         string str = "";
         if (board.GetEntityByID(this.cardAddress.entityID) is CardEntity cardEntity)
           str = "CardName: " + cardEntity.cardName + " (" + cardEntity.cardSourceID + ")\n";
-        return str + (verbose ? "EntityID: " + this.cardAddress.entityID + "\n" : string.Empty) + string.Format("Duration: {0}\n", (object)this.duration) + string.Format("SpecialConditionValue: {0}\n", (object)this.specialConditionValue) + "AppliedStatusEffect:\n\t" + this.appliedStatusEffect.Print(board, verbose).Trim().Replace("\n", "\n\t");
+        return str + (verbose ? "EntityID: " + this.cardAddress.entityID + "\n" : string.Empty) + string.Format("Duration: {0}\n", this.duration) + string.Format("SpecialConditionValue: {0}\n", this.specialConditionValue) + "AppliedStatusEffect:\n\t" + this.appliedStatusEffect.Print(board, verbose).Trim().Replace("\n", "\n\t");
       }
     }
   }

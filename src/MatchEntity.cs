@@ -169,7 +169,7 @@ namespace MatchLogic
                 }
                 else
                 {
-                    var currentString = (string)GetMetaData<string>(metaDataKey);
+                    var currentString = GetMetaData<string>(metaDataKey);
                     currentString += $"{';'}[{value}]";
                     valueString = currentString;
                 }

@@ -23,7 +23,7 @@ namespace MatchLogic
             {
                 return matchBoard.GetCurrentPlayer().playerNumber;
             }
-            return (int)firstBenchDiscardPlayerValue;
+            return firstBenchDiscardPlayerValue;
         }
     }
 }
