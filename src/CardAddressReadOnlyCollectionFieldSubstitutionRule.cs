@@ -29,9 +29,7 @@ namespace MatchLogic
                 substitutedList.Add(new CardAddress() { entityID = entityID });
             }
 
-            var substitutedField = new ReadOnlyCollection<CardAddress>(substitutedList);
-
-            return substitutedField;
+            return new ReadOnlyCollection<CardAddress>(substitutedList);
         }
     }
 }

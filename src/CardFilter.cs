@@ -355,8 +355,7 @@ namespace MatchLogic
                     }
 
                     var compareValue = compareValueTotal?.GetValue(selfEntity, stateInformation) ?? 0;
-                    var comparisonResult = NumberConditional.NumberCompare(numberConditionalType, cardAmount, compareValue, containedValueList);
-                    return comparisonResult;
+                    return NumberConditional.NumberCompare(numberConditionalType, cardAmount, compareValue, containedValueList);
                 }
                 case CardFilterType.CardName:
                 case CardFilterType.CardEvolvesFrom:
@@ -555,8 +554,7 @@ namespace MatchLogic
                     // For example, a tool limit of 1 with 1 tool attached leaves 0 slots.
                     int slotsRemaining = ce.GetToolLimit(stateInformation) - ce.attachedTools.Count;
                     var compareValue = compareValueTotal?.GetValue(selfEntity, stateInformation) ?? 0;
-                    var comparisonResult = NumberConditional.NumberCompare(numberConditionalType, slotsRemaining, compareValue, containedValueList);
-                    return comparisonResult;
+                    return NumberConditional.NumberCompare(numberConditionalType, slotsRemaining, compareValue, containedValueList);
                 }
                 case CardFilterType.CardWouldBeKnockedOutByAction:
                 {
@@ -566,8 +564,7 @@ namespace MatchLogic
                     var simulationOutcome = simulator.Simulate(stateInformation.matchOperation, comparisonEntity, comparisonEntity, stateInformation.triggerEvent, stateInformation.currentAction?.parentAction, koCheckSubActions);
                     var simulatedCard = simulationOutcome.workingBoard.GetEntityByID(comparisonEntity.entityID) as CardEntity;
                     var koProvider = new MatchLogic.source.MatchLogic.KnockedOutProvider();
-                    var result = koProvider.IsKnockedOut(simulatedCard);
-                    return result;
+                    return koProvider.IsKnockedOut(simulatedCard);
                 }
                 // An unset filter type passes every card.
                 case CardFilterType.NONE:

@@ -220,8 +220,7 @@ namespace MatchLogic
             // The serialize and deserialize settings must agree on types and members, or the copy
             // loses data.
             var json = JsonConvert.SerializeObject(this, SerializeResolver.settings);
-            var card = JsonConvert.DeserializeObject<CardSource>(json, DeserializeResolver.settings);
-            return card;
+            return JsonConvert.DeserializeObject<CardSource>(json, DeserializeResolver.settings);
         }
     }
 }

@@ -31,9 +31,7 @@ namespace MatchLogic
             var energyString = _selectionGroupSettings.energySelection?.GetValue(_selfEntity, _stateInformation) ?? string.Empty;
             // The energy string is repeated multiplier times, e.g. "AB" with multiplier 3 gives
             // "ABABAB".
-            var energyRequirement = string.Concat(Enumerable.Repeat(energyString, multiplier));
-
-            return energyRequirement;
+            return string.Concat(Enumerable.Repeat(energyString, multiplier));
         }
 
 

@@ -1611,16 +1611,13 @@ namespace MatchLogic
         public AppliedStatusEffect GetAppliedEffectFromEntityByID(string entityID, string effectID, StateInformation stateInformation)
         {
             MatchEntity entity = GetEntityByID(entityID);
-            AppliedStatusEffect saveAppliedStatus = entity.GetAllAppliedStatusEffects(stateInformation).Find(x => x.effectID == effectID);
-            return saveAppliedStatus;
+            return entity.GetAllAppliedStatusEffects(stateInformation).Find(x => x.effectID == effectID);
         }
 
         public AppliedStatusEffect GetActiveEffectFromEntityByID(string entityID, string effectID, StateInformation stateInformation)
         {
             MatchEntity entity = GetEntityByID(entityID);
-            AppliedStatusEffect saveAppliedStatus = entity.GetStatusEffectsOriginatingFromEntity(stateInformation, false, true, false).Find(x => x.effectID == effectID);
-
-            return saveAppliedStatus;
+            return entity.GetStatusEffectsOriginatingFromEntity(stateInformation, false, true, false).Find(x => x.effectID == effectID);
         }
 
         public void InvalidateCachedEffect(Type effectClass)

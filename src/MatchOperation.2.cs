@@ -525,9 +525,7 @@ namespace MatchLogic
             var settings = SerializeResolver.settings;
 
             string operationSerialized = JsonConvert.SerializeObject(this, settings);
-            var copyOperation = JsonConvert.DeserializeObject<MatchOperation>(operationSerialized, DeserializeResolver.settings);
-
-            return copyOperation;
+            return JsonConvert.DeserializeObject<MatchOperation>(operationSerialized, DeserializeResolver.settings);
         }
 
         public List<ActionModification> CopyActionMods()
@@ -536,9 +534,7 @@ namespace MatchLogic
 
             string operationSerialized = JsonConvert.SerializeObject(actionModifications, settings);
 
-            var copyOperationModifications = JsonConvert.DeserializeObject<List<ActionModification>>(operationSerialized, DeserializeResolver.settings);
-
-            return copyOperationModifications;
+            return JsonConvert.DeserializeObject<List<ActionModification>>(operationSerialized, DeserializeResolver.settings);
         }
 
         /// <summary>

@@ -95,8 +95,7 @@ namespace MatchLogic
         {
             // Returns null when there is no asset identifier, because this field has no
             // initializer.
-            var value = vfxAssetIdentifier?.GetValue(statusEffectOwner, state);
-            return value;
+            return vfxAssetIdentifier?.GetValue(statusEffectOwner, state);
         }
 
         /// <summary>
