@@ -169,9 +169,9 @@ namespace MatchLogic
             PopulateMainVariables(matchOperation, isInputUpdate);
 
             List<string> updatedAbilityStates = new List<string>();
-            // Missing setup metadata reads as -1. So only an explicit 0 counts as out of setup.
-            bool player1NotInSetup = matchOperation.workingBoard.player1.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0;
-            bool player2NotInSetup = matchOperation.workingBoard.player2.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0;
+            // Missing setup metadata reads as -1. So only an explicit 0 counts as in setup.
+            bool player1InSetup = matchOperation.workingBoard.player1.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0;
+            bool player2InSetup = matchOperation.workingBoard.player2.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0;
 
             List<ActionModification> actionMods = matchOperation.CopyActionMods();
             for (int i = deltaIndex; i < actionMods.Count; i++)
@@ -186,7 +186,7 @@ namespace MatchLogic
                 
                 // Privatization runs before this action's entities are gathered and shares the
                 // same updatedEntities list.
-                action.Privatize(player1NotInSetup, player2NotInSetup, isPlayer1, updatedEntities, updatedAbilityStates);
+                action.Privatize(player1InSetup, player2InSetup, isPlayer1, updatedEntities, updatedAbilityStates);
                 
                 foreach (ActionModification.UpdatedEntity updatedEntity in action.updatedEntities)
                 {
