@@ -613,13 +613,13 @@ namespace MatchLogic
             {
                 // A non-null data value on a non-value type only comes from JSON-built nodes. Only
                 // the blocker types are handled, and every other type throws.
-                string stringymajig = data.ToString();
+                string dataJson = data.ToString();
                 switch (data_Type.FullName)
                 {
                     case "MatchLogic.EffectBlockerType":
-                        return ConvertToEffectBlockerType(stringymajig);
+                        return ConvertToEffectBlockerType(dataJson);
                     case "MatchLogic.EffectBlocker":
-                        return ConvertToEffectBlocker(stringymajig);
+                        return ConvertToEffectBlocker(dataJson);
                     default:
                         throw new NotImplementedException($"Object of type {data_Type.FullName} not processed.");
                 }

@@ -168,9 +168,9 @@ namespace MatchLogic {
                             break;
                         case CardField.EvolveOverride:
                             // Entries are written back to back with no ";", for example "[x][y]".
-                            foreach (AppliedStatusEffect appliedOverlole in stateInformation.matchOperation.workingBoard.GetActiveStatusEffectsByType(typeof(EvolveEffects), card, stateInformation)) {
+                            foreach (AppliedStatusEffect appliedEvolveOverride in stateInformation.matchOperation.workingBoard.GetActiveStatusEffectsByType(typeof(EvolveEffects), card, stateInformation)) {
                                 tempStr.Append("[");
-                                tempStr.Append(appliedOverlole.strVal);
+                                tempStr.Append(appliedEvolveOverride.strVal);
                                 tempStr.Append("]");
                             }
                             break;

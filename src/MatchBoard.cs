@@ -3406,13 +3406,13 @@ namespace MatchLogic
                     p2HiddenPending.Add((CardEntity) entity);
                     break;
                 case BoardPos.Player1Deck:
-                    CardEntity card = (CardEntity) entity;
-                    privateCard = new CardEntity("PRIVATE", card.previousPos, card.currentPos, card.currentGamePos, null);
+                    CardEntity p1DeckCard = (CardEntity) entity;
+                    privateCard = new CardEntity("PRIVATE", p1DeckCard.previousPos, p1DeckCard.currentPos, p1DeckCard.currentGamePos, null);
                     p1Deck.Add(privateCard);
                     break;
                 case BoardPos.Player2Deck:
-                    CardEntity card2 = (CardEntity) entity;
-                    privateCard = new CardEntity("PRIVATE", card2.previousPos, card2.currentPos, card2.currentGamePos, null);
+                    CardEntity p2DeckCard = (CardEntity) entity;
+                    privateCard = new CardEntity("PRIVATE", p2DeckCard.previousPos, p2DeckCard.currentPos, p2DeckCard.currentGamePos, null);
                     p2Deck.Add(privateCard);
                     break;
                 case BoardPos.Player1Discard:
@@ -3428,8 +3428,8 @@ namespace MatchLogic
                     }
                     else
                     {
-                        CardEntity card3 = (CardEntity) entity;
-                        privateCard = new CardEntity("PRIVATE", card3.previousPos, card3.currentPos, card3.currentGamePos, null);
+                        CardEntity p1HandCard = (CardEntity) entity;
+                        privateCard = new CardEntity("PRIVATE", p1HandCard.previousPos, p1HandCard.currentPos, p1HandCard.currentGamePos, null);
                         p1Hand.Add(privateCard);
                     }
                     break;
@@ -3440,8 +3440,8 @@ namespace MatchLogic
                     }
                     else
                     {
-                        CardEntity card4 = (CardEntity) entity;
-                        privateCard = new CardEntity("PRIVATE", card4.previousPos, card4.currentPos, card4.currentGamePos, null);
+                        CardEntity p2HandCard = (CardEntity) entity;
+                        privateCard = new CardEntity("PRIVATE", p2HandCard.previousPos, p2HandCard.currentPos, p2HandCard.currentGamePos, null);
                         p2Hand.Add(privateCard);
                     }
                     break;
@@ -3464,27 +3464,27 @@ namespace MatchLogic
                     p2LostZone.Add((CardEntity) entity);
                     break;
                 case BoardPos.Player1Prize:
-                    CardEntity card5 = (CardEntity) entity;
-                    if (card5.HasMetaData(MetaDataKey.CardIsRevealed))
+                    CardEntity p1PrizeCard = (CardEntity) entity;
+                    if (p1PrizeCard.HasMetaData(MetaDataKey.CardIsRevealed))
                     {
-                        p1Prize.Add(card5);
+                        p1Prize.Add(p1PrizeCard);
                     }
                     else
                     {
-                        privateCard = new CardEntity("PRIVATE", card5.previousPos, card5.currentPos, card5.currentGamePos, null);
+                        privateCard = new CardEntity("PRIVATE", p1PrizeCard.previousPos, p1PrizeCard.currentPos, p1PrizeCard.currentGamePos, null);
                         p1Prize.Add(privateCard);
                     }
                     break;
                 case BoardPos.Player2Prize:
-                    CardEntity card6 = (CardEntity) entity;
+                    CardEntity p2PrizeCard = (CardEntity) entity;
 
-                    if (card6.HasMetaData(MetaDataKey.CardIsRevealed))
+                    if (p2PrizeCard.HasMetaData(MetaDataKey.CardIsRevealed))
                     {
-                        p2Prize.Add(card6);
+                        p2Prize.Add(p2PrizeCard);
                     }
                     else
                     {
-                        privateCard = new CardEntity("PRIVATE", card6.previousPos, card6.currentPos, card6.currentGamePos, null);
+                        privateCard = new CardEntity("PRIVATE", p2PrizeCard.previousPos, p2PrizeCard.currentPos, p2PrizeCard.currentGamePos, null);
                         p2Prize.Add(privateCard);
                     }
                     break;
