@@ -114,7 +114,7 @@ namespace MatchLogic
             // both operation values are 0.
             p1TimeIsActive = matchOperation.p1TimeActive && matchOperation.p1UseMatchTimer;
             p1MatchTimeRemaining =
-                matchOperation.p1UseMatchTimer ? matchOperation.p1MatchTimeRemaining : 5940f;
+                matchOperation.p1UseMatchTimer ? matchOperation.p1MatchTimeRemaining : MatchUtils.DEBUG_MAX_MATCH_TIME;
             p1MatchEndTime = matchOperation.p1UseMatchTimer ? matchOperation.p1MatchEndTime : 0;
             p1OperationTimeRemaining = matchOperation.p1UseOperationTimer
                 ? matchOperation.p1OperationTimeRemaining
@@ -123,7 +123,7 @@ namespace MatchLogic
 
             p2TimeIsActive = matchOperation.p2TimeActive && matchOperation.p2UseMatchTimer;
             p2MatchTimeRemaining =
-                matchOperation.p2UseMatchTimer ? matchOperation.p2MatchTimeRemaining : 5940f;
+                matchOperation.p2UseMatchTimer ? matchOperation.p2MatchTimeRemaining : MatchUtils.DEBUG_MAX_MATCH_TIME;
             p2MatchEndTime = matchOperation.p2UseMatchTimer ? matchOperation.p2MatchEndTime : 0;
             p2OperationTimeRemaining = matchOperation.p2UseOperationTimer
                 ? matchOperation.p2OperationTimeRemaining

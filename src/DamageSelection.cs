@@ -309,7 +309,7 @@ namespace MatchLogic
 
                 // A negative net change means damage left the card. -1 here turns the send limit
                 // off, so a card with a send limit of 2 fails when its change is -3.
-                if (maxSendDamageSingle != -1 && netChange < maxSendDamageSingle * -1)
+                if (maxSendDamageSingle != ALL && netChange < maxSendDamageSingle * -1)
                 {
                     PelnetorServiceLogger.Log(String.Format("Invalid DamageCounter placement. Difference of {0} is greater than maximum amount a target can send {1}", netChange, maxSendDamageSingle), PelnetorServiceLogger.LogLevel.ERROR);
                     return false;

@@ -417,8 +417,8 @@ namespace MatchLogic
             workingBoard = boardState;
             status = OperationStatus.InProgress;
 
-            p1MatchTimeRemaining = 1200f;
-            p2MatchTimeRemaining = 1200f;
+            p1MatchTimeRemaining = MatchUtils.MAX_MATCH_TIME;
+            p2MatchTimeRemaining = MatchUtils.MAX_MATCH_TIME;
             p1OperationTimeRemaining = 1200f;
             p2OperationTimeRemaining = 1200f;
 
@@ -497,8 +497,8 @@ namespace MatchLogic
             inputCounter = 0;
             previousSeedPos = 0;
 
-            p1MatchTimeRemaining = 1200f;
-            p2MatchTimeRemaining = 1200f;
+            p1MatchTimeRemaining = MatchUtils.MAX_MATCH_TIME;
+            p2MatchTimeRemaining = MatchUtils.MAX_MATCH_TIME;
 
             // The player operation is queued only if its entity and action IDs still resolve on
             // the current board. If they don't, status is left as Error, but the final line then

@@ -93,7 +93,7 @@ namespace MatchLogic
 			// Without a match timer a fixed 5940 seconds is reported in place of a remaining time.
 			p1MatchTimeRemaining = matchOperation.p1UseMatchTimer
 				? matchOperation.p1MatchTimeRemaining
-				: 5940f;
+				: MatchUtils.DEBUG_MAX_MATCH_TIME;
 			p1MatchEndTime = matchOperation.p1UseMatchTimer
 				? matchOperation.p1MatchEndTime
 				: 0;
@@ -109,7 +109,7 @@ namespace MatchLogic
 			p2TimeIsActive = matchOperation.p2TimeActive && matchOperation.p2UseMatchTimer;
 			p2MatchTimeRemaining = matchOperation.p2UseMatchTimer
 				? matchOperation.p2MatchTimeRemaining
-				: 5940f;
+				: MatchUtils.DEBUG_MAX_MATCH_TIME;
 			p2MatchEndTime = matchOperation.p2UseMatchTimer
 				? matchOperation.p2MatchEndTime
 				: 0;

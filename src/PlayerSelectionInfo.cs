@@ -67,7 +67,7 @@ namespace MatchLogic
 			p1TimeIsActive = matchOperation.p1TimeActive && matchOperation.p1UseMatchTimer;
 			p1MatchTimeRemaining = matchOperation.p1UseMatchTimer
 				? matchOperation.p1MatchTimeRemaining
-				: 5940f;
+				: MatchUtils.DEBUG_MAX_MATCH_TIME;
 			p1MatchEndTime = matchOperation.p1UseMatchTimer
 				? matchOperation.p1MatchEndTime
 				: 0;
@@ -81,7 +81,7 @@ namespace MatchLogic
 			p2TimeIsActive = matchOperation.p2TimeActive && matchOperation.p2UseMatchTimer;
 			p2MatchTimeRemaining = matchOperation.p2UseMatchTimer
 				? matchOperation.p2MatchTimeRemaining
-				: 5940f;
+				: MatchUtils.DEBUG_MAX_MATCH_TIME;
 			p2MatchEndTime = matchOperation.p2UseMatchTimer
 				? matchOperation.p2MatchEndTime
 				: 0;

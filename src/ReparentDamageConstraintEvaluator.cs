@@ -500,8 +500,8 @@ namespace MatchLogic
         {
             // Only -1 marks an absent cap here, while the other checks treat any value of zero or
             // below as absent.
-            return (Selection.maxSendDamageSingle == -1
-                   && Selection.maxMovableDamageTotal == -1)
+            return (Selection.maxSendDamageSingle == DamageSelection.ALL
+                   && Selection.maxMovableDamageTotal == DamageSelection.ALL)
                    || Selection.isUnlimited;
         }
 
