@@ -286,7 +286,7 @@ namespace MatchLogic
                         ++matchedDeltaCounter;
                         if (matchedDeltaCounter > 1)
                         {
-                            PelnetorServiceLogger.Log("Since PELNETOR-36584 expecting exactly one moveCardDelta " +
+                            PelnetorServiceLogger.Log("Expecting exactly one moveCardDelta " +
                                                      $"matching entity id `{matchEntity.entityID}` " +
                                                      $"but found `{matchedDeltaCounter}`", PelnetorServiceLogger.LogLevel.ERROR);
                         }

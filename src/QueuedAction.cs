@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 
 namespace MatchLogic
 {
-    // TECH-14282 - Sub Action Class
     [Serializable]
     public class QueuedSubAction
     {
