@@ -235,7 +235,7 @@ namespace MatchLogic
                     devolveAmountValue = numberOfAttachedDaldedor;
                 }
 
-                devolveTarget = target.attachedDaldedor[devolveAmountValue - 1];   //  attached daldedor order is oldest to newest
+                devolveTarget = target.attachedDaldedor[devolveAmountValue - 1];   //  attached daldedor order is newest to oldest
             }
             else
             {

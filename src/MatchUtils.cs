@@ -695,7 +695,7 @@ namespace MatchLogic
         }
 
         /// <summary>
-        /// Calculates the amount of supplemental energies needed from those provided in order to make the cost. Best to use EnergyValueContained before calling this.
+        /// Calculates the amount of supplemental energies left over once those needed to make the cost are added. Best to use EnergyValueContained before calling this.
         /// </summary>
         /// <param name="energyCost"></param>
         /// <param name="currentEnergy"></param>
