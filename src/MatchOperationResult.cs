@@ -130,7 +130,7 @@ namespace MatchLogic
             // with no operation timer.
             p1TimeIsActive = matchOperation.p1TimeActive && matchOperation.p1UseMatchTimer;
             p1MatchTimeRemaining =
-                matchOperation.p1UseMatchTimer ? matchOperation.p1MatchTimeRemaining : 5940f;
+                matchOperation.p1UseMatchTimer ? matchOperation.p1MatchTimeRemaining : MatchUtils.DEBUG_MAX_MATCH_TIME;
             p1MatchEndTime = matchOperation.p1UseMatchTimer ? matchOperation.p1MatchEndTime : 0;
             p1OperationTimeRemaining = matchOperation.p1UseOperationTimer
                 ? matchOperation.p1OperationTimeRemaining
@@ -139,7 +139,7 @@ namespace MatchLogic
 
             p2TimeIsActive = matchOperation.p2TimeActive && matchOperation.p2UseMatchTimer;
             p2MatchTimeRemaining =
-                matchOperation.p2UseMatchTimer ? matchOperation.p2MatchTimeRemaining : 5940f;
+                matchOperation.p2UseMatchTimer ? matchOperation.p2MatchTimeRemaining : MatchUtils.DEBUG_MAX_MATCH_TIME;
             p2MatchEndTime = matchOperation.p2UseMatchTimer ? matchOperation.p2MatchEndTime : 0;
             p2OperationTimeRemaining = matchOperation.p2UseOperationTimer
                 ? matchOperation.p2OperationTimeRemaining
@@ -169,9 +169,9 @@ namespace MatchLogic
             PopulateMainVariables(matchOperation, isInputUpdate);
 
             List<string> updatedAbilityStates = new List<string>();
-            // Missing setup metadata reads as -1. So only an explicit 0 counts as out of setup.
-            bool player1NotInSetup = matchOperation.workingBoard.player1.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0;
-            bool player2NotInSetup = matchOperation.workingBoard.player2.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0;
+            // Missing setup metadata reads as -1. So only an explicit 0 counts as in setup.
+            bool player1InSetup = matchOperation.workingBoard.player1.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0;
+            bool player2InSetup = matchOperation.workingBoard.player2.GetMetaData<int>(MetaDataKey.PlayerSetupState, -1, true) == 0;
 
             List<ActionModification> actionMods = matchOperation.CopyActionMods();
             for (int i = deltaIndex; i < actionMods.Count; i++)
@@ -186,7 +186,7 @@ namespace MatchLogic
                 
                 // Privatization runs before this action's entities are gathered and shares the
                 // same updatedEntities list.
-                action.Privatize(player1NotInSetup, player2NotInSetup, isPlayer1, updatedEntities, updatedAbilityStates);
+                action.Privatize(player1InSetup, player2InSetup, isPlayer1, updatedEntities, updatedAbilityStates);
                 
                 foreach (ActionModification.UpdatedEntity updatedEntity in action.updatedEntities)
                 {
