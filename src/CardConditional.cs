@@ -300,10 +300,7 @@ namespace MatchLogic
 			int totalEnergy = comparisonEntity.GetTotalEnergy(stateInformation).ToCharArray().Count(c => c == '}'); //can be just # of }
 			
 			// The plain answer is returned; the caller applies conditionalResult.
-			if (totalEnergy >= comparisonEntity.GetRetreatCost(stateInformation))
-				return true;
-			else //not met
-				return false;
+			return totalEnergy >= comparisonEntity.GetRetreatCost(stateInformation);
 		}
 
 		private bool HasEnergyString(List<MatchEntity> comparisonEntities, MatchEntity selfEntity, StateInformation stateInformation)
