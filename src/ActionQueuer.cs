@@ -592,9 +592,7 @@ namespace MatchLogic
 				// elapsed seconds are truncated to an int, so a turn of 59.9 seconds counts as 59.
 				int timePlayed = (int)(utcNow.Subtract(new DateTime(_matchOperation.workingBoard.currentTurnStartTime))).TotalSeconds;
 				player.IncrementMatchData(MatchBattleFlag.PlayerMatchTime, timePlayed);
-				// The supporter play-limit metadata is read with -1 as the default when it is not
-				// set.
-				player.SetLastTurnPlayed(_matchOperation.workingBoard.boardEntity.GetMetaData<int>(MetaDataKey.PlayerSupportersPlayMaxLimit, -1));
+				player.SetLastTurnPlayed(_matchOperation.workingBoard.boardEntity.GetMetaData<int>(MetaDataKey.TotalTurnCount, -1));
 			}
 
 			var afterEndTurnEvent = _matchOperation.CreateEvent(MatchEventType.AfterEndTurn, _matchOperation.operationPlayer, _matchOperation.operationPlayer, null, BoardPos.NONE, "");

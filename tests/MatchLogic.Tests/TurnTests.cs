@@ -145,7 +145,10 @@ namespace MatchLogic.Tests
         [Fact]
         public void EndPassesTheTurnExpiresThisTurnsEffectsAndDraws()
         {
-            var op = Play(Started(6), OperationType.End, 1);
+            var started = Started(6);
+            int firstTurn = started.workingBoard.boardEntity.GetMetaData<int>(MetaDataKey.TotalTurnCount);
+            var op = Play(started, OperationType.End, 1);
+            Assert.Equal(firstTurn, Player(op, 1).lastTurnPlayed);
             op = Play(op, OperationType.Use, 2, op.workingBoard.p2Active.entityID, "", BoardPos.NONE, "ML-004-use");
             Assert.NotEmpty(op.workingBoard.p2Active.GetAllAppliedStatusEffects());
             Assert.Same(op, Play(op, OperationType.End, 1));
