@@ -50,6 +50,17 @@ namespace MatchLogic.Tests
         }
 
         [Fact]
+        public void AMovedCardIsSentWithTheParentLinksOfItsDelta()
+        {
+            var operation = Match.Started(3);
+            string card = Match.Hand(operation, 1)[0].entityID, active = operation.workingBoard.p1Active.entityID;
+            var sent = new List<MatchEntity>();
+            Providers.CreateMatchOperationResultEntityProvider().PopulateUpdatedEntities(operation.workingBoard, new ActionModification.UpdatedEntity
+                { entityID = card, prevPos = BoardPos.Player1Hand, curPos = BoardPos.Player1Active, curParentEntityID = active, isCard = true }, sent);
+            Assert.Equal(active, ((CardEntity)Assert.Single(sent)).currentParentEntityID);
+        }
+
+        [Fact]
         public void BuildingOnePlayersMessageLeavesTheOtherOneComplete()
         {
             var operation = Match.Started(3);

@@ -94,10 +94,8 @@ namespace MatchLogic.source.MatchLogic.MatchOperation.DataObjects
                         if (notPresentInUpdatedEntitiesListToSendOff && cardMovedMultipleTimesToTheSamePosition)
                         {
                             CardEntity newCardWithPotentialDelta = card.CopyCard(entityWithPotentialDelta.prevPos, entityWithPotentialDelta.curPos);
-                            // Parent links are taken from the live card, not from the delta. The
-                            // unfiltered provider uses the delta's parent IDs.
-                            newCardWithPotentialDelta.currentParentEntityID = card.currentParentEntityID;
-                            newCardWithPotentialDelta.previousParentEntityID = card.previousParentEntityID;
+                            newCardWithPotentialDelta.currentParentEntityID = entityWithPotentialDelta.curParentEntityID;
+                            newCardWithPotentialDelta.previousParentEntityID = entityWithPotentialDelta.prevParentEntityID;
                             newCardWithPotentialDelta.entityID = entityWithPotentialDelta.entityID;
                             updatedEntitiesListToSendOff.Add(newCardWithPotentialDelta);
                         }
