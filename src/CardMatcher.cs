@@ -31,15 +31,14 @@ public class CardMatcher {
                         }
                     }
                     if(isAMatchForB) {
-                        // The swap also advances the front boundary, but only when the card was
-                        // not already at it; a card already at the boundary leaves the counter
-                        // unchanged.
-                        if(indexA > sortSwapCountA) {
+                        // The swap also advances the front boundary; a card already at it swaps
+                        // with itself.
+                        if(indexA >= sortSwapCountA) {
                             groupA[indexA] = groupA[sortSwapCountA];
                             groupA[sortSwapCountA] = cardEntityA;
                             sortSwapCountA++;
                         }
-                        if(indexB > sortSwapCountB) {
+                        if(indexB >= sortSwapCountB) {
                             groupB[indexB] = groupB[sortSwapCountB];
                             groupB[sortSwapCountB] = cardEntityB;
                             sortSwapCountB++;

@@ -156,6 +156,22 @@ namespace MatchLogic.Tests
         }
 
         [Fact]
+        public void CardMatchPairsEachCardOnceAndKeepsTheMatchedCardsInFront()
+        {
+            var board = Match.Started(4).workingBoard;
+            var cards = board.p1Deck.Concat(board.p1Hand).ToList();
+            var energy = cards.Where(c => c.cardName == "Fire Energy").Take(4).ToList();
+            var other = cards.First(c => c.cardName != "Fire Energy");
+            var groupA = new System.Collections.Generic.List<CardEntity> { energy[0], other, energy[1] };
+            var groupB = new System.Collections.Generic.List<CardEntity> { energy[2], energy[3] };
+
+            var matches = new CardMatcher().FindAndSortCardMatches(groupA, groupB, [CardFilter.CardFilterType.CardName]);
+            Assert.Equal(new[] { energy[0], energy[1] }, matches.Item1);
+            Assert.Equal(new[] { energy[2], energy[3] }, matches.Item2);
+            Assert.Equal(new[] { energy[0], energy[1], other }, groupA);
+        }
+
+        [Fact]
         public void AKnockOutByAnAttackThatAlsoBurnsIsRecordedUnderTheAttacksName()
         {
             var op = End(Use(Attach(SecondRound(bench: true), 1), 1, "ML-001-atk1"), 2);
