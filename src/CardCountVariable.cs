@@ -254,6 +254,7 @@ namespace MatchLogic
                     energyTypeChar = 'W';
                     break;
                 case EnergyType.NONE:
+                case EnergyType.Rainbow:
                     var i = 0;
                     var total = totalEnergy.Length;
                     

@@ -172,6 +172,18 @@ namespace MatchLogic.Tests
         }
 
         [Fact]
+        public void ARainbowEnergyCountCountsEveryEnergy()
+        {
+            var op = Match.Started(4);
+            var count = Newtonsoft.Json.JsonConvert.DeserializeObject<NumberVariable>(@"{""$type"": ""MatchLogic.CardCountVariable"",
+                ""checkEnergyCount"": true, ""energyTypeFilter"": ""Rainbow"", ""cardGrouping"": {""entityLocations"": [{""category"": ""SelfPlayer"",
+                ""entityPositions"": [""Hand""]}], ""groupingSize"": {""$type"": ""MatchLogic.AllNumberVariableTotal""}}}", DeserializeResolver.settings);
+            int energy = Match.Hand(op, 1).Count(c => c.baseCardFormat == CardFormat.BasicEnergy);
+            Assert.NotEqual(0, energy);
+            Assert.Equal(energy, count.GetVariableValue(Active(op, 1), new StateInformation(op)).value);
+        }
+
+        [Fact]
         public void AKnockOutByAnAttackThatAlsoBurnsIsRecordedUnderTheAttacksName()
         {
             var op = End(Use(Attach(SecondRound(bench: true), 1), 1, "ML-001-atk1"), 2);
