@@ -89,7 +89,7 @@ namespace MatchLogic
         /// <summary>
         /// Lists only fields and auto-properties marked JsonProperty that are not in fieldsToSkip.
         /// Properties map to their compiler backing field, so a property that is not an
-        /// auto-property maps to null.
+        /// auto-property is left out.
         /// </summary>
         public static Dictionary<string, FieldInfo> GetObjectsFields(object objectWithFields)
         {
@@ -138,7 +138,10 @@ namespace MatchLogic
                 FieldInfo relevantField =
                     objectWithFields.GetField($"<{property.Name}>k__BackingField",
                         AbstractHelpers.ActiveBindingFlags);
-                fieldDict[property.Name] = relevantField;
+                if (relevantField != null)
+                {
+                    fieldDict[property.Name] = relevantField;
+                }
             }
 
             // Walks up the base types. A name that already exists is overwritten by the base
@@ -182,7 +185,10 @@ namespace MatchLogic
                     FieldInfo relevantField =
                         baseType.GetField($"<{property.Name}>k__BackingField",
                             AbstractHelpers.ActiveBindingFlags);
-                    fieldDict[property.Name] = relevantField;
+                    if (relevantField != null)
+                    {
+                        fieldDict[property.Name] = relevantField;
+                    }
                 }
 
                 baseType = baseType.BaseType;

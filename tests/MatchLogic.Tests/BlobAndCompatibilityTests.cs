@@ -60,6 +60,19 @@ namespace MatchLogic.Tests
             Assert.Contains($"Value - System.String - {source} != ML-006", results.logger.GetRawText(LogCacheLevel.Diag));
         }
 
+        private class Doubled
+        {
+            [Newtonsoft.Json.JsonProperty] public int value;
+            [Newtonsoft.Json.JsonProperty] public int twice => value * 2;
+        }
+
+        [Fact]
+        public void EqualsTestComparesAClassWithAComputedJsonProperty()
+        {
+            var results = new AbstractTestResults();
+            Assert.True(AbstractTesting.EqualsTest((object)new Doubled { value = 1 }, new Doubled { value = 1 }, results));
+        }
+
         [Fact]
         public void ALiveBoardEqualsItsBlobCopyWhoseNullFieldsStayNull()
         {
