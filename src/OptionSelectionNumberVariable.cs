@@ -121,9 +121,8 @@ namespace MatchLogic {
                     PlayerSelection previousSelect = stateInformation.matchOperation.GetPlayerSelectionByIndex(prevSelectionIndex, prevSubActionIndex);
                     if (previousSelect != null) {
                         if (previousSelect.variableSelection is TextSelection prevText) {
-                            // Here selectionType is always PreviousInput, so the index of the
-                            // previous answer is returned.
-                            if (selectionType != SelectionType.NumberRange) {
+                            // A number-range answer gives its number; any other gives its index.
+                            if (prevText.selectionMethod != VariableSelectionSettings.SelectionMethod.Number) {
                                 return new OptionSelectionNumberVariableValue(prevText.GetIndexValue());
                             }
 
