@@ -114,6 +114,13 @@ namespace MatchLogic
                 return new SubActionRunResult(true, false, Array.Empty<ActionModification>());
             }
 
+            // If the flipper itself is waiting for input and not for a reflip choice, the method
+            // stops here, before the last run's damage is undone.
+            if (!flipState.AwaitingPlayerReflipChoice && _operationStatusRetriever.GetStatus() == OperationStatus.WaitingForInput)
+            {
+                return new SubActionRunResult(false, true, Array.Empty<ActionModification>());
+            }
+
             var actionModifications = new List<ActionModification>();
 
             // Only the newest modification from this same action process is undone, so damage from
@@ -124,13 +131,6 @@ namespace MatchLogic
                 // Find and undo any damage we did last time we ran through this subaction so we can deal damage correctly this time
                 var undoModifications = UndoDamageFromPreviousFlip(priorTargetedCoinFlipDamageModification);
                 actionModifications.AddRange(undoModifications);
-            }
-
-            // If the flipper itself is waiting for input and not for a reflip choice, the method
-            // stops here. The undo modifications built above are not returned in that case.
-            if (!flipState.AwaitingPlayerReflipChoice && _operationStatusRetriever.GetStatus() == OperationStatus.WaitingForInput)
-            {
-                return new SubActionRunResult(false, true, Array.Empty<ActionModification>());
             }
 
             _operationStatusManipulator.SetStatus(OperationStatus.InProgress); // set this to break out of whatever wait for input the flip's did (since our whole final modification will be shown by this operation)
